@@ -23,7 +23,7 @@ namespace APSWeb
     /// Static helpers for the web panel; every database call opens its own connection from the
     /// configured connection string and closes it before returning.
     /// </summary>
-    public class App
+    public class App : Foundation.App
     {
         private const int TimedOutExceptionCode = unchecked((int)0x80004005);
 

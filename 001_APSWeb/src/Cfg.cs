@@ -10,7 +10,7 @@ namespace APSWeb
     /// Panel constants and feature switches; every property opens a new database connection on each
     /// read, so repeated reads cost a query each.
     /// </summary>
-    public class Cfg
+    public class Cfg : Foundation.Cfg
     {
         public const int fotoMaxHeight = 1080;
         public const int fotoMaxWidth = 840;
@@ -157,45 +157,6 @@ namespace APSWeb
                 // Unlike the other switches, presence overview defaults to on when the setting is
                 // absent.
                 return (int)database.ReadPromennaValue("WebAWPPresence", 1) == 1;
-            }
-        }
-
-        public static bool EHSEnabled
-        {
-            get
-            {
-                bool retVal = false;
-
-                IDDatabase database = new IDDatabase(Foundation.Cfg.APSConnectionString, false);
-                database.Open();
-
-                IDPerson loggedUser = null;
-                try
-                {
-                    loggedUser = Foundation.App.GetLoggedInUserData(HttpContext.Current.User.Identity.Name, database);
-                }
-                catch
-                {
-                    return false;
-                }
-
-                // The global EHS switch has to be on, and the user has to be a trainer or a
-                // permission approver for at least one place.
-                retVal = (int)database.ReadPromennaValue("EHSEnabled", 0) == 1;
-
-                if (retVal)
-                {
-                    if (database.EHSTrainerGetIdList_idOsoba(loggedUser.Id, false, true).Count > 0 || database.EHSRequestPermissionGetIdList_idOsoba(loggedUser.Id, false, true).Count > 0)
-                    {
-                        retVal = true; //uzivatel je EHS admin nebo schvalovatel pro alespon jedno misto
-                    }
-                    else
-                    {
-                        retVal = false;
-                    }
-                }
-
-                return retVal;
             }
         }
 

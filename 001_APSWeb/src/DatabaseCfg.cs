@@ -8,7 +8,7 @@ namespace APSWeb
     /// <summary>
     /// Licence and version checks for the web panel, all against the same minimum database version.
     /// </summary>
-    public class DatabaseCfg
+    public class DatabaseCfg : Foundation.DatabaseCfg
     {
         const int AppMask = 0;
         /// <summary>

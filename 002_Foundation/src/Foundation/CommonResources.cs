@@ -96,6 +96,38 @@ namespace Foundation
         }
 
         /// <summary>
+        /// Název aplikace pro horní panel a titulek stránky: text "AppTitle" ze sekce General, "APS Web Panel" pokud se nezdaří přeložit z databáze
+        /// </summary>
+        /// <returns></returns>
+        public static string ApplicationDisplayName()
+        {
+            string appName = "APS Web Panel";
+            try
+            {
+                StringsContainer container = new StringsContainer("APSWebPanel", "General", Cfg.DefaultLanguage, Cfg.APSConnectionString);
+                container.Load();
+                appName = container.GetValue("AppTitle");
+            }
+            catch
+            {
+                //hodící se chyba v případě chyby databáze
+            }
+
+            return appName;
+        }
+
+        /// <summary>
+        /// generická funkce, která vyskládá nadpis zarovnaný vlevo
+        /// </summary>
+        /// <param name="headingText">text nadpisu</param>
+        /// <param name="headingLevel">velikost h tagu s nadpisy</param>
+        /// <returns></returns>
+        public static string GetHeading(string headingText, int headingLevel)
+        {
+            return GetHeading(headingText, headingLevel, false);
+        }
+
+        /// <summary>
         /// generická funkce, která vyskládá nadpis
         /// </summary>
         /// <param name="headingText">text nadpisu</param>

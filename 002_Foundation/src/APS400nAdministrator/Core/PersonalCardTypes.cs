@@ -1,0 +1,11 @@
+namespace APS400nAdministrator.Core
+{
+    /// <summary>
+    /// Druh karty: osoba nebo vozidlo (Osoby.TypKarty)
+    /// </summary>
+    public enum PersonalCardTypes
+    {
+        APSCard = 0,
+        Vehicle = 1
+    }
+}

@@ -1,0 +1,43 @@
+using Xunit;
+
+namespace APSWeb.Tests
+{
+    public class LoginTests
+    {
+        [Fact]
+        public void AdministratorLogsInAndOut()
+        {
+            Browser browser = new Browser().LogIn("admin", "admin");
+
+            Assert.Equal(302, (int)browser.Response.StatusCode);
+            Assert.Equal("/Default.aspx", browser.Location);
+            Assert.True(browser.SignedIn);
+
+            browser.Get("Logout.aspx");
+            Assert.False(browser.SignedIn);
+            browser.Get("Default.aspx");
+            Assert.StartsWith("/Login.aspx", browser.Location);
+        }
+
+        [Fact]
+        public void WrongPasswordShowsTheErrorText()
+        {
+            Browser browser = new Browser().LogIn("admin", "wrong");
+
+            Assert.Equal(200, (int)browser.Response.StatusCode);
+            Assert.Contains("Invalid login name or password", browser.Html);
+            Assert.False(browser.SignedIn);
+        }
+
+        [Fact]
+        public void BlockedLoginIsRefused()
+        {
+            Browser.Sql("insert into Osoby (Prijmeni, Jmeno, LoginJmeno, LoginHeslo, Priznaky) values ('Blocked', 'User', 'blocked1', @p0, 2)", "0DPiKuNIrrVmD8IUCuw1hQxNqZc=");
+
+            Browser browser = new Browser().LogIn("BLOCKED1", "admin");
+
+            Assert.Contains("Invalid login name or password", browser.Html);
+            Assert.False(browser.SignedIn);
+        }
+    }
+}
