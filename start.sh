@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts the web panel and everything it needs on this machine, in order: PostgreSQL, the SQL
 # Server stand-in, the APS Server stand-in, the mail server, FastCGI Mono server and nginx.
-# The database is created and loaded when it does not exist yet. Logs and pids are in .run/.
+# The database is created and loaded when it does not exist yet; with --fresh it is loaded anew.
+# Logs and pids are in .run/.
 set -e
 top=$(cd "$(dirname "$0")" && pwd)
 run="$top/.run"
@@ -40,6 +41,10 @@ dotnet build "$top/APSWeb.sln" -c Release -v q -nologo
 # PostgreSQL, and the database when it is not there yet
 pg_ctlcluster 15 main start 2>/dev/null || true
 wait_port 5432
+if [ "$1" = "--fresh" ]; then
+    stop sqlserver
+    su postgres -c "psql -q -c 'drop database if exists aps'"
+fi
 if ! su postgres -c "psql -tAc \"select 1 from pg_database where datname = 'aps'\"" | grep -q 1; then
     su postgres -c "psql -q -c \"create role aps login password 'aps'\"" 2>/dev/null || true
     su postgres -c "psql -q -c 'create database aps owner aps'"

@@ -12,10 +12,14 @@
     <div class="row">
         <div class="large-4 medium-6 small-12 large-centered medium-centered columns">
             <asp:Literal ID="LoginHeading" runat="server" />
-            <asp:Literal ID="ltLoginName" runat="server" />
-            <asp:TextBox ID="tbLoginName" runat="server" />
-            <asp:Literal ID="ltPassword" runat="server" />
-            <asp:TextBox ID="tbPassword" runat="server" />
+            <div class="row">
+                <asp:Literal ID="ltLoginName" runat="server" />
+                <div class="large-6 medium-6 columns"><asp:TextBox ID="tbLoginName" runat="server" /></div>
+            </div>
+            <div class="row">
+                <asp:Literal ID="ltPassword" runat="server" />
+                <div class="large-6 medium-6 columns"><asp:TextBox ID="tbPassword" runat="server" /></div>
+            </div>
             <aps:MySmall ID="loginFailed" runat="server" Text="" CssClass="hide" />
             <asp:LinkButton ID="loginBtn" runat="server" CssClass="button radius expand" />
         </div>

@@ -32,9 +32,10 @@ namespace APSWeb.Tests
         [Fact]
         public void BlockedLoginIsRefused()
         {
-            Browser.Sql("insert into Osoby (Prijmeni, Jmeno, LoginJmeno, LoginHeslo, Priznaky) values ('Blocked', 'User', 'blocked1', @p0, 2)", "0DPiKuNIrrVmD8IUCuw1hQxNqZc=");
+            string login = "blocked" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+            Browser.Sql("insert into Osoby (Prijmeni, Jmeno, LoginJmeno, LoginHeslo, Priznaky) values ('Blocked', 'User', @p0, @p1, 2)", login, "0DPiKuNIrrVmD8IUCuw1hQxNqZc=");
 
-            Browser browser = new Browser().LogIn("BLOCKED1", "admin");
+            Browser browser = new Browser().LogIn(login.ToUpper(), "admin");
 
             Assert.Contains("Invalid login name or password", browser.Html);
             Assert.False(browser.SignedIn);
