@@ -604,3 +604,12 @@ If there are no workplaces assigned, the registered visit will be available at a
 ('APSWebPanel', 'UsersByFolder', 'EN', 'NoFoldersAvailable', 'No folders are accessible for logged user.'),
 ('APSWebPanel', 'UsersByFolder', 'EN', 'NoUsersInFolder', 'There are no users in the folder.'),
 ('APSWebPanel', 'UsersByFolder', 'EN', 'UsersByFolder', 'Users by folder');
+
+-- texts of LTREditDraw.aspx (a page written here; its code holds the same English defaults)
+insert into Preklady (Aplikace, Sekce, Jazyk, Klic, Hodnota) values
+('APSWebPanel', 'EditLotteryDraw', 'EN', 'EditResult', 'Edit result'),
+('APSWebPanel', 'EditLotteryDraw', 'EN', 'Header', 'Lottery draw: {0}'),
+('APSWebPanel', 'EditLotteryDraw', 'EN', 'Note', 'Note'),
+('APSWebPanel', 'EditLotteryDraw', 'EN', 'NoPersons', 'No people were drawn.'),
+('APSWebPanel', 'EditLotteryDraw', 'EN', 'Person', 'Person'),
+('APSWebPanel', 'EditLotteryDraw', 'EN', 'Result', 'Result');

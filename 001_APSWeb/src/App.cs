@@ -798,5 +798,57 @@ namespace APSWeb
                     return container.GetValue("Unknown");
             }
         }
+
+        /// <summary>
+        /// Results of VerifyCurrentPassword, in the order of Foundation.App's return codes.
+        /// </summary>
+        public enum VerifyCurrentPasswordResult { OK, Mismatch, Error }
+
+        /// <summary>
+        /// Results of SaveNewLoginName, in the order of Foundation.App's return codes.
+        /// </summary>
+        public enum SaveLoginNameResult { OK, Mismatch, TooShort, AlreadyUsed, Error }
+
+        /// <summary>
+        /// Results of SaveNewPassword, in the order of Foundation.App's return codes.
+        /// </summary>
+        public enum SavePasswordResult { OK, Mismatch, TooShort, Error }
+
+        /// <summary>
+        /// Results of SaveNewPIN, in the order of Foundation.App's return codes.
+        /// </summary>
+        public enum SavePINResult { OK, Mismatch, Invalid, Error }
+
+        /// <summary>
+        /// Foundation.App.VerifyCurrentPassword for callers that pass the message by ref.
+        /// </summary>
+        public static int VerifyCurrentPassword(string password, IDPerson person, ref string errorMessage)
+        {
+            return Foundation.App.VerifyCurrentPassword(password, person, out errorMessage);
+        }
+
+        /// <summary>
+        /// Foundation.App.SaveNewLoginName for callers that pass the message by ref.
+        /// </summary>
+        public static int SaveNewLoginName(string newLoginName1, string newLoginName2, IDPerson person, Page page, ref string errorMessage)
+        {
+            return Foundation.App.SaveNewLoginName(newLoginName1, newLoginName2, person, page, out errorMessage);
+        }
+
+        /// <summary>
+        /// Foundation.App.SaveNewPassword for callers that pass the message by ref.
+        /// </summary>
+        public static int SaveNewPassword(string newPassword1, string newPassword2, IDPerson person, ref string errorMessage)
+        {
+            return Foundation.App.SaveNewPassword(newPassword1, newPassword2, person, out errorMessage);
+        }
+
+        /// <summary>
+        /// Foundation.App.SaveNewPIN for callers that pass the message by ref.
+        /// </summary>
+        public static int SaveNewPIN(string newPIN1, string newPIN2, IDPerson person, ref string errorMessage)
+        {
+            return Foundation.App.SaveNewPIN(newPIN1, newPIN2, person, out errorMessage);
+        }
     }
 }

@@ -133,7 +133,7 @@ namespace APSWeb
                 }
                 TopNavBar.Text = CommonResources.GetTopNavBar(user.ToString(), rsSignOut, CommonResources.ApplicationDisplayName());
                 HeadContent.Text = CommonResources.GetHeadContent(rsAppTitle);
-                List<MenuItem> items = CommonResources.GetMenuItems();
+                List<Foundation.MenuItem> items = CommonResources.GetMenuItems();
                 MobileNavbar.Text = CommonResources.GetMobileNavBar(items, CommonResources.OptionsString(CommonResources.WebTranslationAppName(), CommonResources.WebTranslationOptionsFrmName()));
                 SideNavBar.Text = CommonResources.GetSideNavBar(items);
                 // Shows the translated "Presence" heading; the 4 and false are passed as they

@@ -1,8 +1,6 @@
 using APS.Translation.Core;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
-using APSAdministrator.DeviceStatus;
-using APSAdministrator.HTML;
 using Foundation;
 using System;
 using System.Collections.Generic;
@@ -12,8 +10,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using APSAdministrator.Mailing;
-using Mailer.Core;
 using Mailer.Database;
 
 namespace APSWeb
@@ -220,7 +216,7 @@ namespace APSWeb
                 Info.Redirect(Response, Cfg.DefaultErrorTimeout, "Default.aspx", string.Format(rsMinAPSServerVersionFailed, 84), Info.InfoTypes.LowDBVersion);
 
             if (!connected)
-                Foundation.Info.Redirect(Response, Cfg.DefaultErrorTimeout, "Default.aspx", rsAPSServerIsOffline, Foundation.Info.InfoTypes.Warning);
+                Info.Redirect(Response, Cfg.DefaultErrorTimeout, "Default.aspx", rsAPSServerIsOffline, Info.InfoTypes.Warning);
 
 
             IDDatabase _database = new IDDatabase(Foundation.Cfg.APSConnectionString, false);
@@ -307,7 +303,7 @@ namespace APSWeb
                 TopNavBar.Text = CommonResources.GetTopNavBar(_loggedUserData.ToString(), rsSignOut, CommonResources.ApplicationDisplayName(), true);
                 HeadContent.Text = CommonResources.GetHeadContent(rsAppTitle);
 
-                List<MenuItem> menuItems = CommonResources.GetMenuItems();
+                List<Foundation.MenuItem> menuItems = CommonResources.GetMenuItems();
                 MobileNavbar.Text = CommonResources.GetMobileNavBar(menuItems, CommonResources.OptionsString(CommonResources.WebTranslationAppName(), CommonResources.WebTranslationOptionsFrmName()), true);
                 SideNavBar.Text = CommonResources.GetSideNavBar(menuItems, true);
 

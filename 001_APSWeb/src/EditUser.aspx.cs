@@ -504,7 +504,7 @@ namespace APSWeb
 
                 string strHeading = string.Empty;
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     strHeading = (_selectedUserId == 0) ? rsNewUserHeading : person.ToString();
                 }
@@ -526,8 +526,8 @@ namespace APSWeb
                             </div>
                         ", strHeading);
 
-                tab1.Text = string.Format(@"<a href=""#panel1"">{0}</a>", (_type == PersonalCardTypes.PersCard) ? rsTabPersonalData : rsTabTechnicalData);
-                tab2.Text = string.Format(@"<a href=""#panel2"">{0}</a>", (_type == PersonalCardTypes.PersCard) ? rsTabLoginAndAuthorization : rsTabAuthorization);
+                tab1.Text = string.Format(@"<a href=""#panel1"">{0}</a>", (_type == PersonalCardTypes.APSCard) ? rsTabPersonalData : rsTabTechnicalData);
+                tab2.Text = string.Format(@"<a href=""#panel2"">{0}</a>", (_type == PersonalCardTypes.APSCard) ? rsTabLoginAndAuthorization : rsTabAuthorization);
                 tab3.Text = string.Format(@"<a href=""#panel3"">{0}</a>", rsTabPersonalDocuments);
 
                 // app data
@@ -542,7 +542,7 @@ namespace APSWeb
 
                 SetActiveTab(hpActiveTab.Value);
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Family", 0) == Availability.Hidden)
                     {
@@ -566,7 +566,7 @@ namespace APSWeb
                     tbFamily.Attributes.Add("onchange", "ValueChangedTextBox('tbFamily', 'hpFamilyChanged');");
                 }
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Maiden", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -590,7 +590,7 @@ namespace APSWeb
                     tbMaiden.Attributes.Add("onchange", "ValueChangedTextBox('tbMaiden', 'hpMaidenChanged');");
                 }
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_First", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -614,12 +614,12 @@ namespace APSWeb
                     tbName.Attributes.Add("onchange", "ValueChangedTextBox('tbName', 'hpFirstChanged');");
                 }
 
-                ltFoto.Text = (_type == PersonalCardTypes.PersCard) ? rsPortrait : rsFoto;
-                Label fotoLabel = Foundation.CommonResources.GetLabelWithTooltip((_type == PersonalCardTypes.PersCard) ? rsPortrait : rsFoto, (_type == PersonalCardTypes.PersCard) ? rsPortraitTooltip : rsFotoTooltip);
+                ltFoto.Text = (_type == PersonalCardTypes.APSCard) ? rsPortrait : rsFoto;
+                Label fotoLabel = Foundation.CommonResources.GetLabelWithTooltip((_type == PersonalCardTypes.APSCard) ? rsPortrait : rsFoto, (_type == PersonalCardTypes.APSCard) ? rsPortraitTooltip : rsFotoTooltip);
                 phFotoWithTooltip.Controls.Add(fotoLabel);
 
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Gender", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -638,7 +638,7 @@ namespace APSWeb
                     sexRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Title", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -658,7 +658,7 @@ namespace APSWeb
                     titleRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_PerNum", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -679,7 +679,7 @@ namespace APSWeb
                 }
 
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_WorkFun", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -704,7 +704,7 @@ namespace APSWeb
                 }
 
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Workplace", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -724,7 +724,7 @@ namespace APSWeb
                     workplaceRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Telephone", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -744,7 +744,7 @@ namespace APSWeb
                     telephoneRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Mobile", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -764,7 +764,7 @@ namespace APSWeb
                     mobileRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Email", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -786,7 +786,7 @@ namespace APSWeb
 
                 bool hideNote = false;
 
-                if (_type == PersonalCardTypes.PersCard)
+                if (_type == PersonalCardTypes.APSCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) == Availability.Hidden)
                         hideNote = true;
@@ -824,7 +824,7 @@ namespace APSWeb
                     chbBlocked.Attributes.Add("onchange", string.Format("ValueChangedCheckBox('chbBlocked', 'hpBlockedChanged', 'lbChbBlockedValue', '{0}', '{1}');", rsUserAccessPrivilegesEnabled, rsUserAccessPrivilegesBlocked));
 
                     // Login credentials
-                    if (_type == PersonalCardTypes.PersCard)
+                    if (_type == PersonalCardTypes.APSCard)
                     {
                         ltCredentials.Text = rsCredentials;
                         Label credLabel = Foundation.CommonResources.GetLabelWithTooltip(rsCredentials, rsCredentialsTooltip);
@@ -837,7 +837,7 @@ namespace APSWeb
                     }
 
                     // Folder rights
-                    if (_type == PersonalCardTypes.PersCard)
+                    if (_type == PersonalCardTypes.APSCard)
                     {
                         ltFolderRights.Text = rsFolderRights;
                         Label frLabel = Foundation.CommonResources.GetLabelWithTooltip(rsFolderRights, rsFolderRightsTooltip);
@@ -929,7 +929,7 @@ namespace APSWeb
                             imgFoto.ImageUrl = "img/no_photo.png";
                         }
 
-                        if (_type == PersonalCardTypes.PersCard)
+                        if (_type == PersonalCardTypes.APSCard)
                         {
                             tbTitle.Text = person.Title;
                             tbPersonalNumber.Text = person.PersonalNumber;
@@ -971,7 +971,7 @@ namespace APSWeb
                             lbChbFolderRightsValue.InnerHtml = rsFolderRightsNone;
                         }
 
-                        if (_type == PersonalCardTypes.PersCard)
+                        if (_type == PersonalCardTypes.APSCard)
                         {
                             _documents = _database.GetPersonalDocuments(false, person);
                             ViewState["Documents"] = _documents;
@@ -1468,7 +1468,7 @@ namespace APSWeb
                     tab2Container.Attributes["class"] = "tab-title";
                     panel1.Attributes["class"] = "content active";
                     panel2.Attributes["class"] = "content";
-                    if (_type == PersonalCardTypes.PersCard)
+                    if (_type == PersonalCardTypes.APSCard)
                     {
                         tab3Container.Attributes["class"] = "tab-title";
                         panel3.Attributes["class"] = "content";
@@ -1484,7 +1484,7 @@ namespace APSWeb
                     tab2Container.Attributes["class"] = "tab-title active";
                     panel1.Attributes["class"] = "content";
                     panel2.Attributes["class"] = "content active";
-                    if (_type == PersonalCardTypes.PersCard)
+                    if (_type == PersonalCardTypes.APSCard)
                     {
                         tab3Container.Attributes["class"] = "tab-title";
                         panel3.Attributes["class"] = "content";
@@ -1500,7 +1500,7 @@ namespace APSWeb
                     tab2Container.Attributes["class"] = "tab-title";
                     panel1.Attributes["class"] = "content";
                     panel2.Attributes["class"] = "content";
-                    if (_type == PersonalCardTypes.PersCard)
+                    if (_type == PersonalCardTypes.APSCard)
                     {
                         tab3Container.Attributes["class"] = "tab-title active";
                         panel3.Attributes["class"] = "content active";
@@ -1738,7 +1738,7 @@ namespace APSWeb
             bool isOK = true;
 
             bool validateFamily = true;
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Family", 0) != 0)
                     validateFamily = false;
 
@@ -1746,7 +1746,7 @@ namespace APSWeb
             {
                 if (string.IsNullOrWhiteSpace(tbFamily.Text))
                 {
-                    lblFamilyError.Text = (_type == PersonalCardTypes.PersCard) ? rsFamilyError : rsRegistrationMarkError;
+                    lblFamilyError.Text = (_type == PersonalCardTypes.APSCard) ? rsFamilyError : rsRegistrationMarkError;
                     lblFamilyError.CssClass = "error";
                     hpActiveTab.Value = "tab1";
                     SetActiveTab(hpActiveTab.Value);
@@ -1758,7 +1758,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Maiden", (int)Availability.Visible) == 0)
                 {
@@ -1777,7 +1777,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_First", (int)Availability.Visible) == 0)
                 {
@@ -1796,7 +1796,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Title", (int)Availability.Visible) == 0)
                 {
@@ -1815,7 +1815,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_PerNum", (int)Availability.Visible) == 0)
                 {
@@ -1834,7 +1834,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_WorkFun", (int)Availability.Visible) == 0)
                 {
@@ -1853,7 +1853,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Workplace", (int)Availability.Visible) == 0)
                 {
@@ -1872,7 +1872,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Telephone", (int)Availability.Visible) == 0)
                 {
@@ -1891,7 +1891,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Mobile", (int)Availability.Visible) == 0)
                 {
@@ -1910,7 +1910,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Email", (int)Availability.Visible) == 0)
                 {
@@ -1929,7 +1929,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.PersCard)
+            if (_type == PersonalCardTypes.APSCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) == 0)
                 {
@@ -1968,27 +1968,27 @@ namespace APSWeb
                 person.ParentFolder = _database.LoadIDStromItem(_selectedFolderId);
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Family", 0) || _type != PersonalCardTypes.PersCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Family", 0) || _type != PersonalCardTypes.APSCard)
             {
                 person.Family = tbFamily.Text;
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Maiden", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Maiden", (int)Availability.Visible) || _type != PersonalCardTypes.APSCard)
             {
                 person.Surname = tbMaiden.Text;
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_First", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_First", (int)Availability.Visible) || _type != PersonalCardTypes.APSCard)
             {
                 person.Name = tbName.Text;
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_WorkFun", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_WorkFun", (int)Availability.Visible) || _type != PersonalCardTypes.APSCard)
             {
                 person.WorkFunction = tbFunction.Text;
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) || _type != PersonalCardTypes.APSCard)
             {
                 person.Note = tbNote.InnerHtml;
             }
@@ -2017,7 +2017,7 @@ namespace APSWeb
                 person.AccessDenied = false;
             }
 
-            if (person.PersonalCardType == PersonalCardTypes.PersCard)
+            if (person.PersonalCardType == PersonalCardTypes.APSCard)
             {
                 if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Title", (int)Availability.Visible))
                 {

@@ -446,8 +446,8 @@ namespace APSWeb
                                         <h6><a class=""LinkInH5"" href=""PresenceByArea.aspx?AreaId={11}"">{4}</a></h6>
                                     </div>
                                 </div>
-                                        ", eventData.EventDateTime.ToString(rsDateTimeFormat), eventData.ControllerString, eventData.ModuleString,
-                                eventData.EventString, areaString, rsListDateTime, rsListSystem, rsListModule, rsListEvent, rsListArea, odd ? "row_even" : "row_odd", areaId, rsDisplayArea);
+                                        ", eventData.EventDateTime.ToString(rsDateTimeFormat), eventData.ControllerName, eventData.ModuleText,
+                                eventData.EventText, areaString, rsListDateTime, rsListSystem, rsListModule, rsListEvent, rsListArea, odd ? "row_even" : "row_odd", areaId, rsDisplayArea);
                             MainContent.Controls.Add(literal1);
                         }
                     }

@@ -5,10 +5,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
-using DatabaseCfg = APSLltDatabaseCfg.DatabaseCfg;
 using APS.Translation.Core;
 using System.Globalization;
-using APSLltCore;
 
 namespace APSWeb
 {

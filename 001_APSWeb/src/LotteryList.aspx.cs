@@ -1,7 +1,6 @@
 using APS.Translation.Core;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
-using Mailer.Database;
 using Foundation;
 using System;
 using System.Collections.Generic;

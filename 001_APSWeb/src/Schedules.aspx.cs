@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Foundation;
-using Foundation.Controls;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
 

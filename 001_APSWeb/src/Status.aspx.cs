@@ -1,7 +1,6 @@
 using APS.Translation.Core;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
-using APSAdministrator.DeviceStatus;
 using APSWeb;
 using System;
 using System.Collections.Generic;

@@ -42,6 +42,61 @@ namespace APS400nAdministrator.Core
 
         public string LoginName { get; set; }
 
+        /// <summary>
+        /// Osoby.LoginHeslo: heslo, nebo jeho hash když Promenne PasswordsHashed = 1
+        /// </summary>
+        public string LoginPassword { get; set; }
+
+        /// <summary>
+        /// Přihlášení zablokováno (Osoby.Priznaky 0x02)
+        /// </summary>
+        public bool LoginBlocked { get; set; }
+
+        /// <summary>
+        /// Složka osoby, null když osoba není ve složce
+        /// </summary>
+        public IDFolder ParentFolder { get; set; }
+
+        /// <summary>
+        /// Funkce, u vozidla barva
+        /// </summary>
+        public string WorkFunction { get; set; }
+
+        public string Workplace { get; set; }
+
+        public string Telephone { get; set; }
+
+        public string Mobile { get; set; }
+
+        public string EMail { get; set; }
+
+        /// <summary>
+        /// Poznámka (HTML)
+        /// </summary>
+        public string Note { get; set; }
+
+        /// <summary>
+        /// Fotografie (JPEG), null když není
+        /// </summary>
+        public byte[] Portrait { get; set; }
+
+        public Genders Gender { get; set; }
+
+        /// <summary>
+        /// Přístup (průchod) zablokován
+        /// </summary>
+        public bool AccessDenied { get; set; }
+
+        /// <summary>
+        /// Správce osob ve složkách, ke kterým má práva (UzlyPrava)
+        /// </summary>
+        public bool LocalPersonOperator { get; set; }
+
+        /// <summary>
+        /// Správce systému (Osoby.Administrator)
+        /// </summary>
+        public bool Administrator { get; set; }
+
         public bool IsGlobalUserAdministrator { get; set; }
 
         public bool IsEHSManager { get; set; }
@@ -58,6 +113,22 @@ namespace APS400nAdministrator.Core
         /// Právo spustit nahrání dat do řídicích modulů (Osoby.NahravaniDat)
         /// </summary>
         public bool DataUpload { get; set; }
+
+        /// <summary>
+        /// Osoba je správcem systému
+        /// </summary>
+        public bool IsAdministrator()
+        {
+            return Administrator;
+        }
+
+        /// <summary>
+        /// Osoba spravuje osoby ve svých složkách
+        /// </summary>
+        public bool IsPersonOperator()
+        {
+            return LocalPersonOperator;
+        }
 
         /// <summary>
         /// Osoba smí spustit nahrání dat; příkaz pro nahrání zná databáze od verze 68

@@ -13,7 +13,7 @@ namespace APS400nAdministrator.Database
         /// <summary>
         /// Sloupce osoby čtené metodou ReadIDPersonShort, v tomto pořadí
         /// </summary>
-        private const string PersonShortColumns = "IDOsoba, ID_Uzel, TypKarty, Prijmeni, RodnePrijmeni, Jmeno, Titul, OsobniCislo, LoginJmeno, SpravceUzivatelu, EHSManager, EHSAdministrator, LtrVykonavatel, LtrOperator, LtrManager, NahravaniDat";
+        private const string PersonShortColumns = "IDOsoba, ID_Uzel, TypKarty, Prijmeni, RodnePrijmeni, Jmeno, Titul, OsobniCislo, LoginJmeno, SpravceUzivatelu, EHSManager, EHSAdministrator, LtrVykonavatel, LtrOperator, LtrManager, NahravaniDat, Administrator, SpravceSlozky";
 
         private string _connectionString;
         private bool _hardwareData;
@@ -163,6 +163,8 @@ namespace APS400nAdministrator.Database
             person.IsLotteryOperator = reader.GetBoolean(13);
             person.IsLotteryManager = reader.GetBoolean(14);
             person.DataUpload = reader.GetBoolean(15);
+            person.Administrator = reader.GetBoolean(16);
+            person.LocalPersonOperator = reader.GetBoolean(17);
             return person;
         }
 

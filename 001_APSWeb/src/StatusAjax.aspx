@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="StatusAjax.aspx.cs" Inherits="APSWeb.StatusAjax" %>

@@ -1,0 +1,20 @@
+namespace APS400nAdministrator.Core
+{
+    /// <summary>
+    /// EHS činnost (tabulka EHSPrace), kterou smí vykonávat firmy ve složkách
+    /// </summary>
+    public class EHSWork
+    {
+        /// <summary>
+        /// EHSPrace.IDPrace, 0 když činnost není
+        /// </summary>
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Činnost se sama přiřadí nové složce dodavatele
+        /// </summary>
+        public bool AssignAutomatically { get; set; }
+    }
+}

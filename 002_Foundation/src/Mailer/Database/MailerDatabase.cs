@@ -1,0 +1,9 @@
+namespace Mailer.Database
+{
+    /// <summary>
+    /// Fronta e-mailů (Mailer)
+    /// </summary>
+    public static class MailerDatabase
+    {
+    }
+}
