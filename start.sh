@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the web panel and everything it needs on this machine, in order: PostgreSQL, the SQL
-# Server stand-in, the APS Server stand-in, the mail server, FastCGI Mono server and nginx.
+# Server stand-in, the APS Server stand-in, the mail server, the IP camera stand-in (a still
+# image over HTTP on 127.0.0.1:8091, stubs/camera/camera.py), FastCGI Mono server and nginx.
 # The database is created and loaded when it does not exist yet; with --fresh it is loaded anew.
 # Logs and pids are in .run/.
 set -e
@@ -8,7 +9,7 @@ top=$(cd "$(dirname "$0")" && pwd)
 run="$top/.run"
 site="$top/001_APSWeb/src"
 pg="postgresql://aps:aps@127.0.0.1:5432/aps"
-mkdir -p "$run/nginx" "$run/mail"
+mkdir -p "$run/nginx" "$run/mail/tmp" "$run/mail/new" "$run/mail/cur"   # the Maildir of the mail server
 export MONO_IOMAP=all
 
 wait_port() {
@@ -62,6 +63,10 @@ start apsserver "$top/stubs/apsserver/apsserver.sh" "$pg"
 # the mail server on 2525 (settings SMTP_Host, SMTP_Port)
 start mail /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$run/mail"
 wait_port 2525
+
+# the IP camera stand-in on 8091 (the URL stored for the camera in Kamery)
+start camera /usr/bin/python3 "$top/stubs/camera/camera.py" 8091
+wait_port 8091
 
 # the site: FastCGI Mono server on 9000 behind nginx on 8080
 start fastcgi fastcgi-mono-server4 /applications=/:"$site"/ /socket=tcp:127.0.0.1:9000

@@ -28,7 +28,7 @@ insert into Soubory (Typ, Nazev, Data) values (0, 'webpanel-invitation', '\x3c00
 insert into DokladyStaty (Kod, Nazev) values ('CZE', 'Czech Republic'), ('SVK', 'Slovakia'), ('DEU', 'Germany');
 insert into DokladyTypy (Typ, Nazev) values ('I', 'Identity card'), ('P', 'Passport');
 
-insert into Kamery (Nazev, URL) values ('Entrance', 'http://127.0.0.1:8091/snapshot.jpg');
+insert into Kamery (Nazev, URL) values ('Entrance', 'http://127.0.0.1:8091/snapshot');
 insert into KameryUzly (ID_Kamera, ID_Uzel) values (1, 1);
 
 update Osoby set Administrator = true where IDOsoba = 1;

@@ -467,3 +467,6 @@ create table EHSPraceUzly (
 );
 
 alter table EHSSchvalovatele add ID_Prace int references EHSPrace (IDPrace);
+
+-- expiry of a person's card (null: not limited)
+alter table Osoby add PlatnostKarty timestamp;

@@ -26,6 +26,10 @@ namespace APSWeb
 
         List<PersonalDocument> _documents;
 
+        // The password Save has just created. The stored one may be its hash (PasswordsHashed),
+        // so the credentials mail takes this one.
+        string _createdPassword;
+
         StringsContainer container = new StringsContainer("APSWebPanel", "EditUser", Cfg.DefaultLanguage, Cfg.APSConnectionString);
         StringsContainer generalContainer = new StringsContainer("APSWebPanel", "General", Cfg.DefaultLanguage, Cfg.APSConnectionString);
         string rsAPSServerIsOffline = "Cannot activate system functions, APS Server is offline.";
@@ -1221,7 +1225,7 @@ namespace APSWeb
                                 rsAuthenticationMailBody,
                                 savedPerson.Family,
                                 savedPerson.LoginName,
-                                savedPerson.LoginPassword,
+                                _createdPassword ?? savedPerson.LoginPassword,
                                 _database.ReadPromennaDescription("WebAWPAddress", "N/A")
                                 );
                         }
@@ -1231,7 +1235,7 @@ namespace APSWeb
                                 rsAuthenticationMailWithInstructionsBody,
                                 savedPerson.Family,
                                 savedPerson.LoginName,
-                                savedPerson.LoginPassword,
+                                _createdPassword ?? savedPerson.LoginPassword,
                                 _database.ReadPromennaDescription("WebAWPAddress", "N/A"),
                                 _database.ReadPromennaDescription("WebAWPHelp", "")
                                 );
@@ -1246,7 +1250,7 @@ namespace APSWeb
 
                         string body = System.Text.Encoding.Unicode.GetString(invitationTemplate.Data);
 
-                        mail.Body = string.Format(body, savedPerson.Family, savedPerson.LoginName, savedPerson.LoginPassword);
+                        mail.Body = string.Format(body, savedPerson.Family, savedPerson.LoginName, _createdPassword ?? savedPerson.LoginPassword);
                     }
 
                     mail.IsBodyHtml = true;
@@ -2071,6 +2075,7 @@ namespace APSWeb
                     if (string.IsNullOrEmpty(person.LoginPassword))
                     {
                         person.LoginPassword = App.CreateRandomPWD(random, 5);
+                        _createdPassword = person.LoginPassword;
                     }
                 }
             }
@@ -2106,6 +2111,8 @@ namespace APSWeb
 
             foreach (PersonalDocument localDocument in changedLocalDocuments)
             {
+                // A document added to a new person was given id 0; the person has its id now.
+                localDocument.IdPerson = person.Id;
                 bool saveDocument = true;
 
                 foreach (PersonalDocument dbDocument in dbDocuments)

@@ -93,6 +93,11 @@ namespace APS400nAdministrator.Core
         public bool LocalPersonOperator { get; set; }
 
         /// <summary>
+        /// Platnost karty (Osoby.PlatnostKarty), DateTime.MaxValue když není omezena
+        /// </summary>
+        public DateTime CardExp { get; set; }
+
+        /// <summary>
         /// Správce systému (Osoby.Administrator)
         /// </summary>
         public bool Administrator { get; set; }

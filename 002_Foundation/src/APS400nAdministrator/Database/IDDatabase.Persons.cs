@@ -15,7 +15,7 @@ namespace APS400nAdministrator.Database
         /// <summary>
         /// Sloupce osoby mimo PersonShortColumns, čtené metodou ReadIDPersonRest, v tomto pořadí
         /// </summary>
-        private const string PersonRestColumns = "Funkce, Pracoviste, Telefon, Mobil, Email, Poznamka, Foto, Pohlavi, PristupBlokovan, LoginHeslo, Priznaky";
+        private const string PersonRestColumns = "Funkce, Pracoviste, Telefon, Mobil, Email, Poznamka, Foto, Pohlavi, PristupBlokovan, LoginHeslo, Priznaky, PlatnostKarty";
 
         /// <summary>
         /// Úplné údaje osoby podle id; osoba s Id 0, když osoba není
@@ -121,6 +121,7 @@ namespace APS400nAdministrator.Database
             person.AccessDenied = reader.GetBoolean(first + 8);
             person.LoginPassword = ReadString(reader, first + 9);
             person.LoginBlocked = (reader.GetInt32(first + 10) & 0x02) != 0;
+            person.CardExp = reader.IsDBNull(first + 11) ? DateTime.MaxValue : reader.GetDateTime(first + 11);
         }
 
         /// <summary>
@@ -151,7 +152,7 @@ namespace APS400nAdministrator.Database
                         password = HashPassword(password);
                     }
 
-                    cmd.CommandText = "update Osoby set ID_Uzel = @IdUzel, TypKarty = @TypKarty, Prijmeni = @Prijmeni, RodnePrijmeni = @RodnePrijmeni, Jmeno = @Jmeno, Titul = @Titul, OsobniCislo = @OsobniCislo, Funkce = @Funkce, Pracoviste = @Pracoviste, Telefon = @Telefon, Mobil = @Mobil, Email = @Email, Poznamka = @Poznamka, Foto = @Foto, Pohlavi = @Pohlavi, PristupBlokovan = @PristupBlokovan, SpravceSlozky = @SpravceSlozky, LoginJmeno = @LoginJmeno, LoginHeslo = @LoginHeslo, Priznaky = (Priznaky & ~0x02) | @Blokovano where IDOsoba = @IdOsoba";
+                    cmd.CommandText = "update Osoby set ID_Uzel = @IdUzel, TypKarty = @TypKarty, Prijmeni = @Prijmeni, RodnePrijmeni = @RodnePrijmeni, Jmeno = @Jmeno, Titul = @Titul, OsobniCislo = @OsobniCislo, Funkce = @Funkce, Pracoviste = @Pracoviste, Telefon = @Telefon, Mobil = @Mobil, Email = @Email, Poznamka = @Poznamka, Foto = @Foto, Pohlavi = @Pohlavi, PristupBlokovan = @PristupBlokovan, SpravceSlozky = @SpravceSlozky, LoginJmeno = @LoginJmeno, LoginHeslo = @LoginHeslo, Priznaky = (Priznaky & ~0x02) | @Blokovano, PlatnostKarty = @PlatnostKarty where IDOsoba = @IdOsoba";
                     cmd.Parameters.AddWithValue("@IdOsoba", person.Id);
                 }
                 else
@@ -161,7 +162,7 @@ namespace APS400nAdministrator.Database
                         password = HashPassword(password);
                     }
 
-                    cmd.CommandText = "insert into Osoby (ID_Uzel, TypKarty, Prijmeni, RodnePrijmeni, Jmeno, Titul, OsobniCislo, Funkce, Pracoviste, Telefon, Mobil, Email, Poznamka, Foto, Pohlavi, PristupBlokovan, SpravceSlozky, LoginJmeno, LoginHeslo, Priznaky) values (@IdUzel, @TypKarty, @Prijmeni, @RodnePrijmeni, @Jmeno, @Titul, @OsobniCislo, @Funkce, @Pracoviste, @Telefon, @Mobil, @Email, @Poznamka, @Foto, @Pohlavi, @PristupBlokovan, @SpravceSlozky, @LoginJmeno, @LoginHeslo, @Blokovano)";
+                    cmd.CommandText = "insert into Osoby (ID_Uzel, TypKarty, Prijmeni, RodnePrijmeni, Jmeno, Titul, OsobniCislo, Funkce, Pracoviste, Telefon, Mobil, Email, Poznamka, Foto, Pohlavi, PristupBlokovan, SpravceSlozky, LoginJmeno, LoginHeslo, Priznaky, PlatnostKarty) values (@IdUzel, @TypKarty, @Prijmeni, @RodnePrijmeni, @Jmeno, @Titul, @OsobniCislo, @Funkce, @Pracoviste, @Telefon, @Mobil, @Email, @Poznamka, @Foto, @Pohlavi, @PristupBlokovan, @SpravceSlozky, @LoginJmeno, @LoginHeslo, @Blokovano, @PlatnostKarty)";
                 }
 
                 cmd.Parameters.AddWithValue("@IdUzel", person.IdFolder > 0 ? (object)person.IdFolder : DBNull.Value);
@@ -184,6 +185,7 @@ namespace APS400nAdministrator.Database
                 cmd.Parameters.AddWithValue("@LoginJmeno", DbText(person.LoginName));
                 cmd.Parameters.AddWithValue("@LoginHeslo", DbText(password));
                 cmd.Parameters.AddWithValue("@Blokovano", person.LoginBlocked ? 0x02 : 0x00);
+                cmd.Parameters.Add("@PlatnostKarty", SqlDbType.DateTime).Value = person.CardExp == DateTime.MaxValue || person.CardExp == DateTime.MinValue ? (object)DBNull.Value : person.CardExp;
                 cmd.ExecuteNonQuery();
 
                 if (person.Id <= 0)
