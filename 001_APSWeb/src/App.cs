@@ -694,7 +694,7 @@ namespace APSWeb
         {
             string retVal = string.Empty;
 
-            if (p.PersonalCardType == PersonalCardTypes.APSCard)
+            if (p.PersonalCardType == PersonalCardTypes.PersCard)
             {
                 retVal += "&nbsp;" + p.Family + " " + p.Name + (p.Title == string.Empty ? string.Empty : ", " + p.Title);
             }
@@ -709,7 +709,7 @@ namespace APSWeb
         {
             string retVal = string.Empty;
 
-            if (p.PersonalCardType == PersonalCardTypes.APSCard)
+            if (p.PersonalCardType == PersonalCardTypes.PersCard)
             {
                 retVal += p.Family + " " + p.Name + (p.Title == string.Empty ? string.Empty : ", " + p.Title);
             }
@@ -724,7 +724,7 @@ namespace APSWeb
         {
             string retVal = string.Empty;
 
-            if (p.PersonalCardType == PersonalCardTypes.APSCard)
+            if (p.PersonalCardType == PersonalCardTypes.PersCard)
             {
                 retVal += "<img src=\"img/person-32.png\" height=\"24\" width=\"24\" />";
             }

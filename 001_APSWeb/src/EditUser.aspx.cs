@@ -508,7 +508,7 @@ namespace APSWeb
 
                 string strHeading = string.Empty;
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     strHeading = (_selectedUserId == 0) ? rsNewUserHeading : person.ToString();
                 }
@@ -530,8 +530,8 @@ namespace APSWeb
                             </div>
                         ", strHeading);
 
-                tab1.Text = string.Format(@"<a href=""#panel1"">{0}</a>", (_type == PersonalCardTypes.APSCard) ? rsTabPersonalData : rsTabTechnicalData);
-                tab2.Text = string.Format(@"<a href=""#panel2"">{0}</a>", (_type == PersonalCardTypes.APSCard) ? rsTabLoginAndAuthorization : rsTabAuthorization);
+                tab1.Text = string.Format(@"<a href=""#panel1"">{0}</a>", (_type == PersonalCardTypes.PersCard) ? rsTabPersonalData : rsTabTechnicalData);
+                tab2.Text = string.Format(@"<a href=""#panel2"">{0}</a>", (_type == PersonalCardTypes.PersCard) ? rsTabLoginAndAuthorization : rsTabAuthorization);
                 tab3.Text = string.Format(@"<a href=""#panel3"">{0}</a>", rsTabPersonalDocuments);
 
                 // app data
@@ -546,7 +546,7 @@ namespace APSWeb
 
                 SetActiveTab(hpActiveTab.Value);
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Family", 0) == Availability.Hidden)
                     {
@@ -570,7 +570,7 @@ namespace APSWeb
                     tbFamily.Attributes.Add("onchange", "ValueChangedTextBox('tbFamily', 'hpFamilyChanged');");
                 }
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Maiden", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -594,7 +594,7 @@ namespace APSWeb
                     tbMaiden.Attributes.Add("onchange", "ValueChangedTextBox('tbMaiden', 'hpMaidenChanged');");
                 }
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_First", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -618,12 +618,12 @@ namespace APSWeb
                     tbName.Attributes.Add("onchange", "ValueChangedTextBox('tbName', 'hpFirstChanged');");
                 }
 
-                ltFoto.Text = (_type == PersonalCardTypes.APSCard) ? rsPortrait : rsFoto;
-                Label fotoLabel = Foundation.CommonResources.GetLabelWithTooltip((_type == PersonalCardTypes.APSCard) ? rsPortrait : rsFoto, (_type == PersonalCardTypes.APSCard) ? rsPortraitTooltip : rsFotoTooltip);
+                ltFoto.Text = (_type == PersonalCardTypes.PersCard) ? rsPortrait : rsFoto;
+                Label fotoLabel = Foundation.CommonResources.GetLabelWithTooltip((_type == PersonalCardTypes.PersCard) ? rsPortrait : rsFoto, (_type == PersonalCardTypes.PersCard) ? rsPortraitTooltip : rsFotoTooltip);
                 phFotoWithTooltip.Controls.Add(fotoLabel);
 
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Gender", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -642,7 +642,7 @@ namespace APSWeb
                     sexRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Title", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -662,7 +662,7 @@ namespace APSWeb
                     titleRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_PerNum", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -683,7 +683,7 @@ namespace APSWeb
                 }
 
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_WorkFun", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -708,7 +708,7 @@ namespace APSWeb
                 }
 
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Workplace", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -728,7 +728,7 @@ namespace APSWeb
                     workplaceRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Telephone", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -748,7 +748,7 @@ namespace APSWeb
                     telephoneRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Mobile", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -768,7 +768,7 @@ namespace APSWeb
                     mobileRow.Attributes["class"] = "hide";
                 }
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Email", (int)Availability.Visible) == Availability.Hidden)
                     {
@@ -790,7 +790,7 @@ namespace APSWeb
 
                 bool hideNote = false;
 
-                if (_type == PersonalCardTypes.APSCard)
+                if (_type == PersonalCardTypes.PersCard)
                 {
                     if ((Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) == Availability.Hidden)
                         hideNote = true;
@@ -828,7 +828,7 @@ namespace APSWeb
                     chbBlocked.Attributes.Add("onchange", string.Format("ValueChangedCheckBox('chbBlocked', 'hpBlockedChanged', 'lbChbBlockedValue', '{0}', '{1}');", rsUserAccessPrivilegesEnabled, rsUserAccessPrivilegesBlocked));
 
                     // Login credentials
-                    if (_type == PersonalCardTypes.APSCard)
+                    if (_type == PersonalCardTypes.PersCard)
                     {
                         ltCredentials.Text = rsCredentials;
                         Label credLabel = Foundation.CommonResources.GetLabelWithTooltip(rsCredentials, rsCredentialsTooltip);
@@ -841,7 +841,7 @@ namespace APSWeb
                     }
 
                     // Folder rights
-                    if (_type == PersonalCardTypes.APSCard)
+                    if (_type == PersonalCardTypes.PersCard)
                     {
                         ltFolderRights.Text = rsFolderRights;
                         Label frLabel = Foundation.CommonResources.GetLabelWithTooltip(rsFolderRights, rsFolderRightsTooltip);
@@ -933,7 +933,7 @@ namespace APSWeb
                             imgFoto.ImageUrl = "img/no_photo.png";
                         }
 
-                        if (_type == PersonalCardTypes.APSCard)
+                        if (_type == PersonalCardTypes.PersCard)
                         {
                             tbTitle.Text = person.Title;
                             tbPersonalNumber.Text = person.PersonalNumber;
@@ -975,7 +975,7 @@ namespace APSWeb
                             lbChbFolderRightsValue.InnerHtml = rsFolderRightsNone;
                         }
 
-                        if (_type == PersonalCardTypes.APSCard)
+                        if (_type == PersonalCardTypes.PersCard)
                         {
                             _documents = _database.GetPersonalDocuments(false, person);
                             ViewState["Documents"] = _documents;
@@ -1472,7 +1472,7 @@ namespace APSWeb
                     tab2Container.Attributes["class"] = "tab-title";
                     panel1.Attributes["class"] = "content active";
                     panel2.Attributes["class"] = "content";
-                    if (_type == PersonalCardTypes.APSCard)
+                    if (_type == PersonalCardTypes.PersCard)
                     {
                         tab3Container.Attributes["class"] = "tab-title";
                         panel3.Attributes["class"] = "content";
@@ -1488,7 +1488,7 @@ namespace APSWeb
                     tab2Container.Attributes["class"] = "tab-title active";
                     panel1.Attributes["class"] = "content";
                     panel2.Attributes["class"] = "content active";
-                    if (_type == PersonalCardTypes.APSCard)
+                    if (_type == PersonalCardTypes.PersCard)
                     {
                         tab3Container.Attributes["class"] = "tab-title";
                         panel3.Attributes["class"] = "content";
@@ -1504,7 +1504,7 @@ namespace APSWeb
                     tab2Container.Attributes["class"] = "tab-title";
                     panel1.Attributes["class"] = "content";
                     panel2.Attributes["class"] = "content";
-                    if (_type == PersonalCardTypes.APSCard)
+                    if (_type == PersonalCardTypes.PersCard)
                     {
                         tab3Container.Attributes["class"] = "tab-title active";
                         panel3.Attributes["class"] = "content active";
@@ -1742,7 +1742,7 @@ namespace APSWeb
             bool isOK = true;
 
             bool validateFamily = true;
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Family", 0) != 0)
                     validateFamily = false;
 
@@ -1750,7 +1750,7 @@ namespace APSWeb
             {
                 if (string.IsNullOrWhiteSpace(tbFamily.Text))
                 {
-                    lblFamilyError.Text = (_type == PersonalCardTypes.APSCard) ? rsFamilyError : rsRegistrationMarkError;
+                    lblFamilyError.Text = (_type == PersonalCardTypes.PersCard) ? rsFamilyError : rsRegistrationMarkError;
                     lblFamilyError.CssClass = "error";
                     hpActiveTab.Value = "tab1";
                     SetActiveTab(hpActiveTab.Value);
@@ -1762,7 +1762,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Maiden", (int)Availability.Visible) == 0)
                 {
@@ -1781,7 +1781,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_First", (int)Availability.Visible) == 0)
                 {
@@ -1800,7 +1800,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Title", (int)Availability.Visible) == 0)
                 {
@@ -1819,7 +1819,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_PerNum", (int)Availability.Visible) == 0)
                 {
@@ -1838,7 +1838,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_WorkFun", (int)Availability.Visible) == 0)
                 {
@@ -1857,7 +1857,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Workplace", (int)Availability.Visible) == 0)
                 {
@@ -1876,7 +1876,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Telephone", (int)Availability.Visible) == 0)
                 {
@@ -1895,7 +1895,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Mobile", (int)Availability.Visible) == 0)
                 {
@@ -1914,7 +1914,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Email", (int)Availability.Visible) == 0)
                 {
@@ -1933,7 +1933,7 @@ namespace APSWeb
                 }
             }
 
-            if (_type == PersonalCardTypes.APSCard)
+            if (_type == PersonalCardTypes.PersCard)
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) == 0)
                 {
@@ -1972,27 +1972,27 @@ namespace APSWeb
                 person.ParentFolder = _database.LoadIDStromItem(_selectedFolderId);
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Family", 0) || _type != PersonalCardTypes.APSCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Family", 0) || _type != PersonalCardTypes.PersCard)
             {
                 person.Family = tbFamily.Text;
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Maiden", (int)Availability.Visible) || _type != PersonalCardTypes.APSCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Maiden", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
             {
                 person.Surname = tbMaiden.Text;
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_First", (int)Availability.Visible) || _type != PersonalCardTypes.APSCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_First", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
             {
                 person.Name = tbName.Text;
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_WorkFun", (int)Availability.Visible) || _type != PersonalCardTypes.APSCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_WorkFun", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
             {
                 person.WorkFunction = tbFunction.Text;
             }
 
-            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) || _type != PersonalCardTypes.APSCard)
+            if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
             {
                 person.Note = tbNote.InnerHtml;
             }
@@ -2021,7 +2021,7 @@ namespace APSWeb
                 person.AccessDenied = false;
             }
 
-            if (person.PersonalCardType == PersonalCardTypes.APSCard)
+            if (person.PersonalCardType == PersonalCardTypes.PersCard)
             {
                 if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Title", (int)Availability.Visible))
                 {

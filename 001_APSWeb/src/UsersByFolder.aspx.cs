@@ -544,7 +544,7 @@ namespace APSWeb
                                     <h6><a class=""LinkInH5"" href=""EditUser.aspx?UserId={9}"">{3}</a></h6>
                                 </div>
                             </div>
-                                    ", App.GetIDPersonTextInList(person), HttpUtility.HtmlEncode(person.PersonalCardType == PersonalCardTypes.APSCard ? person.PersonalNumber : person.Family), HttpUtility.HtmlEncode(person.Workplace), HttpUtility.HtmlEncode(person.WorkFunction), rsListName, rsListPersonalNumber, rsListWorkPlace, rsListWorkFunction, display ? "row_even" : "row_odd", person.Id, person.PersonalCardType == PersonalCardTypes.APSCard ? rsEditUser : rsEditVehicle, App.GetIDPersonPictureInList(person), cardsCount);
+                                    ", App.GetIDPersonTextInList(person), HttpUtility.HtmlEncode(person.PersonalCardType == PersonalCardTypes.PersCard ? person.PersonalNumber : person.Family), HttpUtility.HtmlEncode(person.Workplace), HttpUtility.HtmlEncode(person.WorkFunction), rsListName, rsListPersonalNumber, rsListWorkPlace, rsListWorkFunction, display ? "row_even" : "row_odd", person.Id, person.PersonalCardType == PersonalCardTypes.PersCard ? rsEditUser : rsEditVehicle, App.GetIDPersonPictureInList(person), cardsCount);
                                     MainContent.Controls.Add(lt);
 
                                 }
@@ -845,7 +845,7 @@ namespace APSWeb
             }
             // UserId=0 together with the numeric PERSON type asks EditUser.aspx to create a new
             // person in the selected folder.
-            Response.Redirect(string.Format("EditUser.aspx?UserId={0}&FolderId={1}&Type={2}", 0, selectedFolderId, (int)PersonalCardTypes.APSCard));
+            Response.Redirect(string.Format("EditUser.aspx?UserId={0}&FolderId={1}&Type={2}", 0, selectedFolderId, (int)PersonalCardTypes.PersCard));
 
         }
 

@@ -149,7 +149,7 @@ namespace APS400nAdministrator.Core
         /// </summary>
         public override string ToString()
         {
-            if (PersonalCardType == PersonalCardTypes.APSCard)
+            if (PersonalCardType == PersonalCardTypes.PersCard)
             {
                 return Family + " " + Name + (Title == string.Empty ? string.Empty : ", " + Title);
             }

@@ -5,7 +5,7 @@ namespace APS400nAdministrator.Core
     /// </summary>
     public enum PersonalCardTypes
     {
-        APSCard = 0,
+        PersCard = 0,
         Vehicle = 1
     }
 }
