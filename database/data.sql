@@ -32,3 +32,13 @@ insert into Kamery (Nazev, URL) values ('Entrance', 'http://127.0.0.1:8091/snaps
 insert into KameryUzly (ID_Kamera, ID_Uzel) values (1, 1);
 
 update Osoby set Administrator = true where IDOsoba = 1;
+
+-- EHS is on; contractor companies are kept in folders under 'Contractors' (EHSContractorsRoot)
+insert into Uzly (ID_Rodic, Nazev) values (1, 'Contractors');
+insert into Promenne (Nazev, Hodnota, Popis) values
+('EHSEnabled', 1, null),
+('EHSContractorsRoot', (select IDUzel from Uzly where Nazev = 'Contractors'), null);
+
+
+-- EHS visits: the "near end" mail is queued this many days before a visit ends
+insert into Promenne (Nazev, Hodnota, Popis) values ('EHSMailNearEndDays', 7, null);

@@ -470,3 +470,147 @@ alter table EHSSchvalovatele add ID_Prace int references EHSPrace (IDPrace);
 
 -- expiry of a person's card (null: not limited)
 alter table Osoby add PlatnostKarty timestamp;
+
+-- EHS registered visits (contracts) of contractor companies; the Mail columns hold the queued
+-- mails of the visit (Maily.IDMail) once Mailing has queued them
+create table EHSNavstevy (
+    IDNavsteva serial primary key,
+    Nazev text not null,
+    Misto text,
+    Popis text,
+    PlatnostOd timestamp not null,
+    PlatnostDo timestamp not null,
+    ID_Uzel int not null references Uzly (IDUzel),
+    ID_Trasa int not null default 0,
+    ID_OdpovednaOsoba int not null default 0,
+    ID_Zadavatel int not null default 0,
+    ID_MailVytvoreni int,
+    ID_MailZahajeni int,
+    ID_MailBlizkyKonec int,
+    ID_MailVyprseni int,
+    ID_MailUkonceni int,
+    Uzavreno boolean not null default false,
+    Zmeneno boolean not null default false,
+    Smazano boolean not null default false
+);
+
+-- status history of a visit (Stav = EHSStatuses)
+create table EHSNavstevyStavy (
+    IDStav serial primary key,
+    ID_Navsteva int not null references EHSNavstevy (IDNavsteva),
+    Stav int not null,
+    DatumCas timestamp not null,
+    Popis text,
+    ID_Osoba int not null default 0,
+    Smazano boolean not null default false
+);
+
+-- members of a visit; Vstoupil: the member has entered
+create table EHSNavstevyOsoby (
+    ID_Navsteva int not null references EHSNavstevy (IDNavsteva),
+    ID_Osoba int not null references Osoby (IDOsoba),
+    PlatnostOd timestamp not null,
+    PlatnostDo timestamp not null,
+    Popis text,
+    Vstoupil boolean not null default false,
+    primary key (ID_Navsteva, ID_Osoba)
+);
+
+create table EHSPraceNavstevy (
+    ID_Prace int not null references EHSPrace (IDPrace),
+    ID_Navsteva int not null references EHSNavstevy (IDNavsteva),
+    primary key (ID_Prace, ID_Navsteva)
+);
+
+-- places: groups of persons informed about the status of the visits held there
+create table EHSMista (
+    IDMisto serial primary key,
+    Nazev text not null,
+    Smazano boolean not null default false
+);
+
+create table EHSMistaOsoby (
+    ID_Misto int not null references EHSMista (IDMisto),
+    ID_Osoba int not null references Osoby (IDOsoba),
+    primary key (ID_Misto, ID_Osoba)
+);
+
+create table EHSNavstevyMista (
+    ID_Navsteva int not null references EHSNavstevy (IDNavsteva),
+    ID_Misto int not null references EHSMista (IDMisto),
+    primary key (ID_Navsteva, ID_Misto)
+);
+
+-- routes a visitor may take, and the attendant (reception) workplaces
+create table Trasy (
+    IDTrasa serial primary key,
+    Nazev text not null,
+    Zakazana boolean not null default false,
+    Smazano boolean not null default false
+);
+
+create table PracovisteObsluhy (
+    IDPracoviste serial primary key,
+    Nazev text not null,
+    Smazano boolean not null default false
+);
+
+create table EHSNavstevyPracoviste (
+    ID_Navsteva int not null references EHSNavstevy (IDNavsteva),
+    ID_Pracoviste int not null references PracovisteObsluhy (IDPracoviste),
+    primary key (ID_Navsteva, ID_Pracoviste)
+);
+
+-- EHS qualifications (trainings): validity length Platnost in units Jednotka (EHSTrainingUnit:
+-- 0 years, 2 months, 4 days), the trainings an activity requires, the training a trainer records,
+-- and the qualifications persons hold (PlatnostDo: last second of the last valid day)
+create table EHSSkoleni (
+    IDSkoleni serial primary key,
+    Nazev text not null,
+    Jednotka int not null default 0,
+    Platnost int not null default 0,
+    Smazano boolean not null default false
+);
+
+create table EHSPraceSkoleni (
+    ID_Prace int not null references EHSPrace (IDPrace),
+    ID_Skoleni int not null references EHSSkoleni (IDSkoleni),
+    primary key (ID_Prace, ID_Skoleni)
+);
+
+alter table EHSSkolitele add ID_Skoleni int references EHSSkoleni (IDSkoleni);
+
+create table EHSUcastSkoleni (
+    IDUcast serial primary key,
+    ID_Osoba int not null references Osoby (IDOsoba),
+    ID_Skoleni int not null references EHSSkoleni (IDSkoleni),
+    ID_Skolitel int references EHSSkolitele (IDSkolitel),
+    PlatnostDo timestamp not null,
+    Popis text,
+    Smazano boolean not null default false
+);
+
+-- mail queue: mails waiting to be sent at OdeslatV by a sender outside the web panel, which sets
+-- Odesilani while sending and Odeslano when done; Smazano: taken off the queue before sending;
+-- ID_Autor: the person whose action queued the mail
+create table Maily (
+    IDMail serial primary key,
+    Predmet text not null,
+    Telo text not null,
+    OdeslatV timestamp not null,
+    ID_Autor int not null default 0,
+    Odesilani boolean not null default false,
+    Odeslano boolean not null default false,
+    Smazano boolean not null default false
+);
+
+-- recipients of a queued mail, one task per person (the address is the person's Email);
+-- Chyba: the last attempt failed
+create table MailyUlohy (
+    IDUloha serial primary key,
+    ID_Mail int not null references Maily (IDMail),
+    ID_Osoba int not null references Osoby (IDOsoba),
+    Odeslano boolean not null default false,
+    Chyba boolean not null default false,
+    PosledniPokus timestamp
+);

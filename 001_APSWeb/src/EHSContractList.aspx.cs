@@ -2,7 +2,6 @@ using APS.Translation.Core;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
 using Foundation;
-using Foundation.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -1042,6 +1041,18 @@ namespace APSWeb
         protected void buttonCancel_Click(object sender, EventArgs e)
         {
             ClearFilter();
+        }
+
+        /// <summary>
+        /// Removes the filter from session and shows the page again with every contract.
+        /// </summary>
+        private void ClearFilter()
+        {
+            Session["EHSContractList_Filter_From"] = null;
+            Session["EHSContractList_Filter_To"] = null;
+            Session["EHSContractList_Filter_CompanyId"] = null;
+            Session["EHSContractList_Filter_StatusId"] = null;
+            Response.Redirect(Request.RawUrl);
         }
     }
 }

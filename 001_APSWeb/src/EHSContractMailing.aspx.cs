@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using APS.Translation.Core;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
-using DatabaseCfg = APSLltDatabaseCfg.DatabaseCfg;
 using Mailer.Database;
 using Mailer.Core;
 

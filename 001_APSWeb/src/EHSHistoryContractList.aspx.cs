@@ -1031,6 +1031,19 @@ namespace APSWeb
             ClearFilter();
         }
 
+        /// <summary>
+        /// Removes the filter from session and shows the first page again with every contract.
+        /// </summary>
+        private void ClearFilter()
+        {
+            Session["EHSContractHistoryList_PageNumber"] = 1;
+            Session["EHSContractHistoryList_Filter_From"] = null;
+            Session["EHSContractHistoryList_Filter_To"] = null;
+            Session["EHSContractHistoryList_Filter_CompanyId"] = null;
+            Session["EHSContractHistoryList_Filter_StatusId"] = null;
+            Response.Redirect(Request.RawUrl);
+        }
+
         protected void buttonChangePage_Click(object sender, EventArgs e)
         {
             // The pager writes the chosen page number into this hidden field before triggering

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.UI.WebControls;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
-using APS400nAdministrator.Tools;
 using APS.Translation.Core;
 
 namespace APSWeb
@@ -577,7 +576,7 @@ namespace APSWeb
                             </div>
                                     ", 
                                             App.GetIDPersonTextInList(person), 
-                                            person.PersonalCardType == PersonalCardTypes.Person ? person.PersonalNumber : person.Family, 
+                                            person.PersonalCardType == PersonalCardTypes.PersCard ? person.PersonalNumber : person.Family, 
                                             person.Workplace, 
                                             appliedTraining == null ? "---" : appliedTraining.ValidTo.ToShortDateString(),
                                             rsListName,
@@ -586,7 +585,7 @@ namespace APSWeb
                                             rsListValidTo,
                                             eventRow ? "row_even" : "row_odd", 
                                             person.Id, 
-                                            person.PersonalCardType == PersonalCardTypes.Person ? rsEditUser : rsEditVehicle,
+                                            person.PersonalCardType == PersonalCardTypes.PersCard ? rsEditUser : rsEditVehicle,
                                             App.GetIDPersonPictureInList(person),
                                             appliedTraining == null ? String.Format("EditEHSAppliedTraining.aspx?UserId={0}&TrainingId={1}", person.Id, selectedTrainingId) : String.Format("EditEHSAppliedTraining.aspx?AppliedTrainingId={0}", appliedTraining.Id)
                                             );

@@ -350,7 +350,7 @@ namespace APSWeb
 
                 TopNavBar.Text = CommonResources.GetTopNavBar(_loggedUserData.ToString(), rsSignOut, Foundation.CommonResources.ApplicationDisplayName(), true);
                 HeadContent.Text = CommonResources.GetHeadContent(rsAppTitle);
-                List<MenuItem> menuItems = CommonResources.GetMenuItems();
+                List<Foundation.MenuItem> menuItems = CommonResources.GetMenuItems();
                 MobileNavbar.Text = CommonResources.GetMobileNavBar(menuItems, CommonResources.OptionsString(CommonResources.WebTranslationAppName(), CommonResources.WebTranslationOptionsFrmName()), true);
                 SideNavBar.Text = CommonResources.GetSideNavBar(menuItems, true);
 
@@ -392,7 +392,7 @@ namespace APSWeb
                 }
                 
                 // Any card type other than Person is labelled as a vehicle.
-                if (_selectedPerson.PersonalCardType == PersonalCardTypes.Person)
+                if (_selectedPerson.PersonalCardType == PersonalCardTypes.PersCard)
                 {
                     Label ltPersonLabel = CommonResources.GetLabelWithTooltip(rsPerson, rsPersonToolTip);
                     phPersonWithToolTip.Controls.Add(ltPersonLabel);

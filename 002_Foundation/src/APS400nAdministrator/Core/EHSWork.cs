@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace APS400nAdministrator.Core
 {
     /// <summary>
@@ -16,5 +18,15 @@ namespace APS400nAdministrator.Core
         /// Činnost se sama přiřadí nové složce dodavatele
         /// </summary>
         public bool AssignAutomatically { get; set; }
+
+        /// <summary>
+        /// Činnost je smazaná (EHSPrace.Smazano)
+        /// </summary>
+        public bool Deleted { get; set; }
+
+        /// <summary>
+        /// Školení, která činnost vyžaduje; plní volající z EHSWork_EHSTrainingLoad_idWork
+        /// </summary>
+        public List<Link> Id_EHSTrainingList { get; set; }
     }
 }

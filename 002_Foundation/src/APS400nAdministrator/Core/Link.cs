@@ -46,5 +46,7 @@ namespace APS400nAdministrator.Core
         /// Odkaz se liší od uloženého
         /// </summary>
         public bool Changed { get; set; }
+
+        public object Tag { get; set; }
     }
 }

@@ -24,7 +24,7 @@ namespace APS400nAdministrator.Database
 
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.Text;
-                cmd.CommandText = "select IDPrace, Nazev, PriraditAutomaticky from EHSPrace where IDPrace = @IdPrace";
+                cmd.CommandText = "select IDPrace, Nazev, PriraditAutomaticky, Smazano from EHSPrace where IDPrace = @IdPrace";
                 cmd.Parameters.AddWithValue("@IdPrace", id);
 
                 using (SqlDataReader reader = cmd.ExecuteReader())
@@ -34,6 +34,7 @@ namespace APS400nAdministrator.Database
                         work.Id = reader.GetInt32(0);
                         work.Name = ReadString(reader, 1);
                         work.AssignAutomatically = reader.GetBoolean(2);
+                        work.Deleted = reader.GetBoolean(3);
                     }
                 }
             }
