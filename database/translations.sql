@@ -613,3 +613,22 @@ insert into Preklady (Aplikace, Sekce, Jazyk, Klic, Hodnota) values
 ('APSWebPanel', 'EditLotteryDraw', 'EN', 'NoPersons', 'No people were drawn.'),
 ('APSWebPanel', 'EditLotteryDraw', 'EN', 'Person', 'Person'),
 ('APSWebPanel', 'EditLotteryDraw', 'EN', 'Result', 'Result');
+
+-- the visit status texts of App.GetEHSStatusString, in the sections of the two visit lists
+insert into Preklady (Aplikace, Sekce, Jazyk, Klic, Hodnota) values
+('APSWebPanel', 'ContractList', 'EN', 'Unknown', 'Unknown'),
+('APSWebPanel', 'ContractList', 'EN', 'Edited', 'Edited'),
+('APSWebPanel', 'ContractList', 'EN', 'Inserted', 'Requested'),
+('APSWebPanel', 'ContractList', 'EN', 'Approved', 'Approved'),
+('APSWebPanel', 'ContractList', 'EN', 'Started', 'On site'),
+('APSWebPanel', 'ContractList', 'EN', 'Deleted', 'Deleted'),
+('APSWebPanel', 'ContractList', 'EN', 'Finished', 'Finished'),
+('APSWebPanel', 'ContractList', 'EN', 'Expired', 'Expired'),
+('APSWebPanel', 'ContractHistoryList', 'EN', 'Unknown', 'Unknown'),
+('APSWebPanel', 'ContractHistoryList', 'EN', 'Edited', 'Edited'),
+('APSWebPanel', 'ContractHistoryList', 'EN', 'Inserted', 'Requested'),
+('APSWebPanel', 'ContractHistoryList', 'EN', 'Approved', 'Approved'),
+('APSWebPanel', 'ContractHistoryList', 'EN', 'Started', 'On site'),
+('APSWebPanel', 'ContractHistoryList', 'EN', 'Deleted', 'Deleted'),
+('APSWebPanel', 'ContractHistoryList', 'EN', 'Finished', 'Finished'),
+('APSWebPanel', 'ContractHistoryList', 'EN', 'Expired', 'Expired');

@@ -1322,7 +1322,7 @@ namespace APSWeb
 
     private void SelectPlaceDlgCancel_Click(object sender, EventArgs e)
     {
-      hpShowSelectActivityDlg.Value = "false";
+      hpShowSelectPlaceDlg.Value = "false";
     }
 
     private void SelectPlaceDlgSave_Click(object sender, EventArgs e)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
 using Xunit;
@@ -51,6 +52,17 @@ namespace APSWeb.Tests
             _browser.PostBack(page, fields, eventTarget);
             Assert.Equal(302, (int)_browser.Response.StatusCode);
             _browser.Get(page);
+        }
+
+        [Fact]
+        public void HubOpensTheVisitTilesOfAnApproverAndNotTheQualificationTile()
+        {
+            _browser.Get("EHSSetting.aspx");
+            MatchCollection tiles = Regex.Matches(_browser.Html, "class=\"([^\"]*)\" IdType=\"\\d\" href=\"javascript:__doPostBack\\(&#39;(\\w+)&#39;");
+
+            Assert.Equal(new[] { "button radius expand", "button radius expand", "button radius expand disabled" }, tiles.Cast<Match>().Select(m => m.Groups[1].Value));
+            _browser.PostBack("EHSSetting.aspx", new Dictionary<string, string>(), tiles[1].Groups[2].Value);
+            Assert.Equal("/EHSHistoryContractList.aspx", _browser.Location);
         }
 
         [Fact]
