@@ -80,13 +80,7 @@ namespace APS400nAdministrator.Database
         /// <param name="idWork">id činnosti</param>
         public List<Link> EHSWork_EHSTrainingLoad_idWork(int idWork)
         {
-            List<Link> links = new List<Link>();
-            foreach (int id in ReadIdList("select ID_Skoleni from EHSPraceSkoleni where ID_Prace = @IdPrace", "@IdPrace", idWork))
-            {
-                links.Add(new Link(id));
-            }
-
-            return links;
+            return ReadLinkList("select ID_Skoleni from EHSPraceSkoleni where ID_Prace = @IdPrace", "@IdPrace", idWork);
         }
 
         /// <summary>
@@ -160,7 +154,7 @@ namespace APS400nAdministrator.Database
                 cmd.Parameters.AddWithValue("@IdSkoleni", appliedTraining.Id_EHSTraining);
                 cmd.Parameters.AddWithValue("@IdSkolitel", appliedTraining.Id_EHSTrainer > 0 ? (object)appliedTraining.Id_EHSTrainer : DBNull.Value);
                 cmd.Parameters.Add("@PlatnostDo", SqlDbType.DateTime).Value = appliedTraining.ValidTo;
-                cmd.Parameters.AddWithValue("@Popis", appliedTraining.Description == null ? (object)DBNull.Value : appliedTraining.Description);
+                cmd.Parameters.AddWithValue("@Popis", DbText(appliedTraining.Description));
                 cmd.ExecuteNonQuery();
 
                 if (appliedTraining.Id <= 0)

@@ -57,13 +57,7 @@ namespace APS400nAdministrator.Database
         /// <param name="idUzel">id složky</param>
         public List<Link> EHSWork_UzelLoad_idUzel(int idUzel)
         {
-            List<Link> links = new List<Link>();
-            foreach (int id in ReadIdList("select ID_Prace from EHSPraceUzly where ID_Uzel = @IdUzel", "@IdUzel", idUzel))
-            {
-                links.Add(new Link(id));
-            }
-
-            return links;
+            return ReadLinkList("select ID_Prace from EHSPraceUzly where ID_Uzel = @IdUzel", "@IdUzel", idUzel);
         }
 
         /// <summary>
@@ -115,6 +109,20 @@ namespace APS400nAdministrator.Database
                 cmd.Parameters.AddWithValue("@IdUzel", idUzel);
                 cmd.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>
+        /// Nezměněné odkazy na id z prvního sloupce dotazu s nejvýš jedním parametrem
+        /// </summary>
+        private List<Link> ReadLinkList(string sql, string parameter, int value)
+        {
+            List<Link> links = new List<Link>();
+            foreach (int id in ReadIdList(sql, parameter, value))
+            {
+                links.Add(new Link(id));
+            }
+
+            return links;
         }
 
         /// <summary>

@@ -105,37 +105,10 @@ namespace APSAdministrator.Mailing
         /// </summary>
         private static EHSContract ReadContract(string connectionString, int idContract, out string company)
         {
-            EHSContract contract = new EHSContract();
-            company = string.Empty;
-
-            using (SqlConnection conn = new SqlConnection(connectionString))
-            {
-                conn.Open();
-
-                SqlCommand cmd = conn.CreateCommand();
-                cmd.CommandType = CommandType.Text;
-                cmd.CommandText = "select n.IDNavsteva, n.Nazev, n.Misto, n.PlatnostOd, n.PlatnostDo, IsNull(n.ID_MailVytvoreni, 0), IsNull(n.ID_MailZahajeni, 0), IsNull(n.ID_MailBlizkyKonec, 0), IsNull(n.ID_MailVyprseni, 0), IsNull(n.ID_MailUkonceni, 0), u.Nazev, u.FirmaNazev "
-                                + "from EHSNavstevy n join Uzly u on u.IDUzel = n.ID_Uzel where n.IDNavsteva = @IdNavsteva";
-                cmd.Parameters.AddWithValue("@IdNavsteva", idContract);
-
-                using (SqlDataReader reader = cmd.ExecuteReader())
-                {
-                    if (reader.Read())
-                    {
-                        contract.Id = reader.GetInt32(0);
-                        contract.Name = reader.GetString(1);
-                        contract.Place = reader.IsDBNull(2) ? string.Empty : reader.GetString(2);
-                        contract.From = reader.GetDateTime(3);
-                        contract.To = reader.GetDateTime(4);
-                        contract.Id_MailCreated = reader.GetInt32(5);
-                        contract.Id_MailStarted = reader.GetInt32(6);
-                        contract.Id_MailNearEnd = reader.GetInt32(7);
-                        contract.Id_MailExpired = reader.GetInt32(8);
-                        contract.Id_MailEnded = reader.GetInt32(9);
-                        company = reader.IsDBNull(11) || string.IsNullOrWhiteSpace(reader.GetString(11)) ? reader.GetString(10) : reader.GetString(11);
-                    }
-                }
-            }
+            IDDatabase database = new IDDatabase(connectionString);
+            EHSContract contract = database.EHSContractLoad(idContract);
+            IDFolder folder = database.LoadIDStromItem(contract.Id_Folder);
+            company = string.IsNullOrWhiteSpace(folder.CompanyName) ? folder.Name : folder.CompanyName;
 
             return contract;
         }
