@@ -124,34 +124,29 @@ namespace Mailer.Database
             {
                 conn.Open();
 
-                using (SqlTransaction transaction = conn.BeginTransaction())
+                SqlCommand cmd = conn.CreateCommand();
+                cmd.CommandType = CommandType.Text;
+                cmd.CommandText = "insert into Maily (Predmet, Telo, OdeslatV, ID_Autor) values (@Predmet, @Telo, @OdeslatV, @IdAutor)";
+                cmd.Parameters.AddWithValue("@Predmet", subject);
+                cmd.Parameters.AddWithValue("@Telo", body);
+                cmd.Parameters.AddWithValue("@OdeslatV", sendAt);
+                cmd.Parameters.AddWithValue("@IdAutor", idAuthor);
+                cmd.ExecuteNonQuery();
+
+                cmd.Parameters.Clear();
+                cmd.CommandText = "select SCOPE_IDENTITY()";
+                int idMail = Convert.ToInt32(cmd.ExecuteScalar());
+
+                cmd.CommandText = "insert into MailyUlohy (ID_Mail, ID_Osoba) values (@IdMail, @IdOsoba)";
+                cmd.Parameters.AddWithValue("@IdMail", idMail);
+                SqlParameter person = cmd.Parameters.Add("@IdOsoba", SqlDbType.Int);
+                foreach (int idPerson in idPersons)
                 {
-                    SqlCommand cmd = conn.CreateCommand();
-                    cmd.Transaction = transaction;
-                    cmd.CommandType = CommandType.Text;
-                    cmd.CommandText = "insert into Maily (Predmet, Telo, OdeslatV, ID_Autor) values (@Predmet, @Telo, @OdeslatV, @IdAutor)";
-                    cmd.Parameters.AddWithValue("@Predmet", subject);
-                    cmd.Parameters.AddWithValue("@Telo", body);
-                    cmd.Parameters.AddWithValue("@OdeslatV", sendAt);
-                    cmd.Parameters.AddWithValue("@IdAutor", idAuthor);
+                    person.Value = idPerson;
                     cmd.ExecuteNonQuery();
-
-                    cmd.Parameters.Clear();
-                    cmd.CommandText = "select SCOPE_IDENTITY()";
-                    int idMail = Convert.ToInt32(cmd.ExecuteScalar());
-
-                    cmd.CommandText = "insert into MailyUlohy (ID_Mail, ID_Osoba) values (@IdMail, @IdOsoba)";
-                    cmd.Parameters.AddWithValue("@IdMail", idMail);
-                    SqlParameter person = cmd.Parameters.Add("@IdOsoba", SqlDbType.Int);
-                    foreach (int idPerson in idPersons)
-                    {
-                        person.Value = idPerson;
-                        cmd.ExecuteNonQuery();
-                    }
-
-                    transaction.Commit();
-                    return idMail;
                 }
+
+                return idMail;
             }
         }
 
