@@ -391,7 +391,7 @@ namespace APSWeb
                     tbNote.InnerText = _selectedAppliedTraining.Description;
                 }
                 
-                // Any card type other than Person is labelled as a vehicle.
+                // Any card type other than PersCard is labelled as a vehicle.
                 if (_selectedPerson.PersonalCardType == PersonalCardTypes.PersCard)
                 {
                     Label ltPersonLabel = CommonResources.GetLabelWithTooltip(rsPerson, rsPersonToolTip);

@@ -10,6 +10,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using APSAdministrator.Mailing;
+using Mailer.Core;
+using Mailer.Database;
 
 namespace APSWeb
 {

@@ -1,6 +1,7 @@
 using APS.Translation.Core;
 using APS400nAdministrator.Core;
 using APS400nAdministrator.Database;
+using Mailer.Database;
 using Foundation;
 using System;
 using System.Collections.Generic;
@@ -447,9 +448,9 @@ namespace APSWeb
                 List<LtrDraw> ltrDraws = db.GetLtrDraws_Executed(dtFrom, dtTo).OrderByDescending(x => x.DrawTime).ToList();
 
                 // A user who is neither operator nor manager can only be an executor here. Such a
-                // user sees only draws whose Id_Operator is their own Id.
+                // user sees only draws whose Id_Manager is their own Id.
                 if (!userData.IsLotteryOperator && !userData.IsLotteryManager)
-                    ltrDraws = ltrDraws.Where(x => x.Id_Operator == userData.Id).ToList();
+                    ltrDraws = ltrDraws.Where(x => x.Id_Manager == userData.Id).ToList();
 
                 // Try pagination
                 int nAllRows = ltrDraws.Count;

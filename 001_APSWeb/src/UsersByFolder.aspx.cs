@@ -449,7 +449,7 @@ namespace APSWeb
                                     // Placeholders 0 and 11 come from App helpers and are inserted
                                     // without encoding here. The other person fields are
                                     // HTML-encoded. The Nr. column shows PersonalNumber for a
-                                    // PERSON and Family for any other card type.
+                                    // PersCard and Family for any other card type.
                                     lt.Text = string.Format(@"
                             <div class=""row show-for-large-up {8}"">
                                 <div class=""large-4 hide-for-touch columns"">
@@ -815,7 +815,7 @@ namespace APSWeb
 
 
 
-            // UserId=0 together with the numeric VEHICLE type asks EditUser.aspx to create a new
+            // UserId=0 together with the numeric Vehicle type asks EditUser.aspx to create a new
             // vehicle in the selected folder.
             Response.Redirect(string.Format("EditUser.aspx?UserId={0}&FolderId={1}&Type={2}", 0, selectedFolderId, (int)PersonalCardTypes.Vehicle));
 
@@ -843,7 +843,7 @@ namespace APSWeb
                     int.TryParse(Request.Params["FolderId"], out selectedFolderId);
                 }
             }
-            // UserId=0 together with the numeric PERSON type asks EditUser.aspx to create a new
+            // UserId=0 together with the numeric PersCard type asks EditUser.aspx to create a new
             // person in the selected folder.
             Response.Redirect(string.Format("EditUser.aspx?UserId={0}&FolderId={1}&Type={2}", 0, selectedFolderId, (int)PersonalCardTypes.PersCard));
 
