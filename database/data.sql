@@ -8,8 +8,8 @@ insert into Promenne (Nazev, Hodnota, Popis) values
 
 insert into Uzly (Nazev) values ('Company');
 
-insert into Osoby (ID_Uzel, Prijmeni, Jmeno, LoginJmeno, LoginHeslo, SpravceUzivatelu)
-values (1, 'Administrator', 'System', 'admin', '0DPiKuNIrrVmD8IUCuw1hQxNqZc=', true);
+insert into Osoby (ID_Uzel, Prijmeni, Jmeno, LoginJmeno, LoginHeslo, SpravceUzivatelu, Administrator)
+values (1, 'Administrator', 'System', 'admin', '0DPiKuNIrrVmD8IUCuw1hQxNqZc=', true, true);
 
 -- the schedule editor is on (the panel leaves it out when WebAWPScheduleEdit is not 1)
 insert into Promenne (Nazev, Hodnota, Popis) values ('WebAWPScheduleEdit', 1, null);
@@ -31,14 +31,8 @@ insert into DokladyTypy (Typ, Nazev) values ('I', 'Identity card'), ('P', 'Passp
 insert into Kamery (Nazev, URL) values ('Entrance', 'http://127.0.0.1:8091/snapshot');
 insert into KameryUzly (ID_Kamera, ID_Uzel) values (1, 1);
 
-update Osoby set Administrator = true where IDOsoba = 1;
-
 -- EHS is on; contractor companies are kept in folders under 'Contractors' (EHSContractorsRoot)
 insert into Uzly (ID_Rodic, Nazev) values (1, 'Contractors');
 insert into Promenne (Nazev, Hodnota, Popis) values
 ('EHSEnabled', 1, null),
 ('EHSContractorsRoot', (select IDUzel from Uzly where Nazev = 'Contractors'), null);
-
-
--- EHS visits: the "near end" mail is queued this many days before a visit ends
-insert into Promenne (Nazev, Hodnota, Popis) values ('EHSMailNearEndDays', 7, null);

@@ -48,7 +48,10 @@ create table Uzly (
     FirmaPoznamka text
 );
 
--- persons and vehicles; Priznaky: 0x01 deleted, 0x02 login blocked
+-- persons and vehicles; Priznaky: 0x01 deleted, 0x02 login blocked; Administrator: system
+-- administrator, SpravceSlozky: administers the persons of the folders granted in UzlyPrava;
+-- GUID: key of the consent link, GDPRSouhlas: when consent was last given; PlatnostKarty: expiry
+-- of the person's card (null: not limited)
 create table Osoby (
     IDOsoba serial primary key,
     ID_Uzel int references Uzly (IDUzel),
@@ -68,7 +71,21 @@ create table Osoby (
     LtrVykonavatel boolean not null default false,
     LtrOperator boolean not null default false,
     LtrManager boolean not null default false,
-    NahravaniDat boolean not null default false
+    NahravaniDat boolean not null default false,
+    Funkce text,
+    Pracoviste text,
+    Telefon text,
+    Mobil text,
+    Email text,
+    Poznamka text,
+    Foto bytea,
+    Pohlavi int not null default 0,
+    PristupBlokovan boolean not null default false,
+    SpravceSlozky boolean not null default false,
+    Administrator boolean not null default false,
+    GUID uuid not null default gen_random_uuid() unique,
+    GDPRSouhlas timestamp,
+    PlatnostKarty timestamp
 );
 
 -- folders a person administers (with their subfolders)
@@ -104,7 +121,8 @@ create table OsobyUzivatelskeFunkce (
     primary key (ID_Osoba, ID_UzivatelskaFunkce)
 );
 
--- display resources (status board), grouped, and the persons who see them
+-- display resources (status board), grouped, and the persons who see them; Stav: the resource's
+-- current status value (written by the APS Server), ZmenaStavu: when it last changed
 create table DRSkupiny (
     IDSkupina serial primary key,
     Nazev text not null
@@ -113,28 +131,15 @@ create table DRSkupiny (
 create table DRProstredky (
     IDProstredek serial primary key,
     ID_Skupina int not null references DRSkupiny (IDSkupina),
-    Nazev text not null
+    Nazev text not null,
+    Stav int not null default -1,
+    ZmenaStavu timestamp not null default localtimestamp
 );
 
 create table OsobyDRProstredky (
     ID_Osoba int not null references Osoby (IDOsoba),
     ID_Prostredek int not null references DRProstredky (IDProstredek),
     primary key (ID_Osoba, ID_Prostredek)
-);
-
--- EHS trainers and request approvers
-create table EHSSkolitele (
-    IDSkolitel serial primary key,
-    ID_Osoba int not null references Osoby (IDOsoba),
-    Smazano boolean not null default false,
-    PlatnostDo timestamp
-);
-
-create table EHSSchvalovatele (
-    IDSchvalovatel serial primary key,
-    ID_Osoba int not null references Osoby (IDOsoba),
-    Smazano boolean not null default false,
-    PlatnostDo timestamp
 );
 
 -- minutes since the APS Server's last sign of life; below 2 it is online
@@ -321,10 +326,6 @@ create table DRPravidla (
     primary key (ID_Prostredek, Hodnota)
 );
 
--- the resource's current status value (written by the APS Server) and when it last changed
-alter table DRProstredky add column Stav int not null default -1;
-alter table DRProstredky add column ZmenaStavu timestamp not null default localtimestamp;
-
 create function DRProstredky_ZmenaStavu() returns trigger as $$
 begin
     if new.Stav is distinct from old.Stav then
@@ -377,24 +378,6 @@ begin
     return 0;
 end
 $$ language plpgsql;
-
--- people administration: the rest of a person's data; Administrator: system administrator,
--- SpravceSlozky: administers the persons of the folders granted in UzlyPrava; GUID: key of the
--- consent link, GDPRSouhlas: when consent was last given
-alter table Osoby
-    add Funkce text,
-    add Pracoviste text,
-    add Telefon text,
-    add Mobil text,
-    add Email text,
-    add Poznamka text,
-    add Foto bytea,
-    add Pohlavi int not null default 0,
-    add PristupBlokovan boolean not null default false,
-    add SpravceSlozky boolean not null default false,
-    add Administrator boolean not null default false,
-    add GUID uuid not null default gen_random_uuid() unique,
-    add GDPRSouhlas timestamp;
 
 -- cards of persons
 create table Karty (
@@ -465,11 +448,6 @@ create table EHSPraceUzly (
     ID_Uzel int not null references Uzly (IDUzel),
     primary key (ID_Prace, ID_Uzel)
 );
-
-alter table EHSSchvalovatele add ID_Prace int references EHSPrace (IDPrace);
-
--- expiry of a person's card (null: not limited)
-alter table Osoby add PlatnostKarty timestamp;
 
 -- EHS registered visits (contracts) of contractor companies; the Mail columns hold the queued
 -- mails of the visit (Maily.IDMail) once Mailing has queued them
@@ -578,7 +556,22 @@ create table EHSPraceSkoleni (
     primary key (ID_Prace, ID_Skoleni)
 );
 
-alter table EHSSkolitele add ID_Skoleni int references EHSSkoleni (IDSkoleni);
+-- EHS trainers (of a training) and request approvers (of an activity)
+create table EHSSkolitele (
+    IDSkolitel serial primary key,
+    ID_Osoba int not null references Osoby (IDOsoba),
+    Smazano boolean not null default false,
+    PlatnostDo timestamp,
+    ID_Skoleni int references EHSSkoleni (IDSkoleni)
+);
+
+create table EHSSchvalovatele (
+    IDSchvalovatel serial primary key,
+    ID_Osoba int not null references Osoby (IDOsoba),
+    Smazano boolean not null default false,
+    PlatnostDo timestamp,
+    ID_Prace int references EHSPrace (IDPrace)
+);
 
 create table EHSUcastSkoleni (
     IDUcast serial primary key,

@@ -10,12 +10,8 @@ NM="$ROOT/node_modules"
 
 cd "$ROOT"
 
-# the lock file pins the exact versions; without it npm install writes one
-if [ -f package-lock.json ]; then
-    npm ci --no-audit --no-fund
-else
-    npm install --no-audit --no-fund
-fi
+# the lock file pins the exact versions
+npm ci --no-audit --no-fund
 
 mkdir -p "$SITE/css" "$SITE/js/vendor"
 

@@ -33,12 +33,9 @@ namespace APSWeb
 
             List<object> statusList = new List<object>();
             DateTime readAt = changedSince;
-            if (person != null)
+            foreach (KeyValuePair<int, DRStatus> status in database.LoadDisplayResourceStatuses(person.Id, changedSince, out readAt))
             {
-                foreach (KeyValuePair<int, DRStatus> status in database.LoadDisplayResourceStatuses(person.Id, changedSince, out readAt))
-                {
-                    statusList.Add(new { Res = status.Key, Stat = status.Value.IdStatus, Icon = status.Value.IdIcon });
-                }
+                statusList.Add(new { Res = status.Key, Stat = status.Value.IdStatus, Icon = status.Value.IdIcon });
             }
 
             Response.ContentType = "application/json";

@@ -163,7 +163,6 @@ namespace SqlServerStandIn
 
         private int ExecRpc(string name, List<RpcParam> ps)
         {
-            ps.RemoveAll(p => PgName(p) == "return_value");
             if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
             {
                 if (ps.Count == 0 || !(ps[0].Value is string sql))

@@ -94,5 +94,11 @@ namespace APSWeb.Tests
                 return cmd.ExecuteScalar();
             }
         }
+
+        /// <summary>Runs an insert and returns the id of the new row.</summary>
+        public static int Insert(string sql, params object[] values)
+        {
+            return Convert.ToInt32(Sql(sql + "; select SCOPE_IDENTITY()", values));
+        }
     }
 }

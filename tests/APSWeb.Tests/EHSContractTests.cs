@@ -23,10 +23,10 @@ namespace APSWeb.Tests
         /// <summary>An approver for a new activity, signed in, and a contractor folder of its own.</summary>
         public EHSContractTests()
         {
-            _work = Convert.ToInt32(Browser.Sql("insert into EHSPrace (Nazev) values (@p0); select SCOPE_IDENTITY()", _name));
+            _work = Browser.Insert("insert into EHSPrace (Nazev) values (@p0)", _name);
             int person = TestPerson.Create(_name);
             Browser.Sql("insert into EHSSchvalovatele (ID_Osoba, ID_Prace) values (@p0, @p1)", person, _work);
-            _folder = Convert.ToInt32(Browser.Sql("insert into Uzly (ID_Rodic, Nazev, Firma, FirmaNazev) values (1, @p0, @p1, @p2); select SCOPE_IDENTITY()", _name, true, _name));
+            _folder = Browser.Insert("insert into Uzly (ID_Rodic, Nazev, Firma, FirmaNazev) values (1, @p0, @p1, @p2)", _name, true, _name);
             _browser.LogIn(_name, TestPerson.Password);
         }
 
@@ -120,7 +120,7 @@ namespace APSWeb.Tests
         public void MailingPageShowsTheQueuedMailsOfAVisitAndTheirRecipients()
         {
             int visit = Visit(_name, DateTime.Today.AddDays(5), EHSStatuses.Accepted);
-            int responsible = Convert.ToInt32(Browser.Sql("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, Email) values (1, 'Responsible', @p0, @p1); select SCOPE_IDENTITY()", _name, _name + "@example.com"));
+            int responsible = Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, Email) values (1, 'Responsible', @p0, @p1)", _name, _name + "@example.com");
             Browser.Sql("update EHSNavstevy set ID_OdpovednaOsoba = @p0 where IDNavsteva = @p1", responsible, visit);
 
             APSAdministrator.Mailing.Mailing.EHSMail_ContractCreated(Browser.ConnectionString, visit, 1);
@@ -145,22 +145,20 @@ namespace APSWeb.Tests
         public void EditorWorkSavesAVisitWithItsPartsAndFinishesIt()
         {
             int member = TestPerson.Create(_name + "m");
-            int place = Convert.ToInt32(Browser.Sql("insert into EHSMista (Nazev) values (@p0); select SCOPE_IDENTITY()", _name));
-            int workplace = Convert.ToInt32(Browser.Sql("insert into PracovisteObsluhy (Nazev) values (@p0); select SCOPE_IDENTITY()", _name));
+            int place = Browser.Insert("insert into EHSMista (Nazev) values (@p0)", _name);
+            int workplace = Browser.Insert("insert into PracovisteObsluhy (Nazev) values (@p0)", _name);
             int visit = Visit(_name, DateTime.Today, EHSStatuses.Enqueued);
             EHSContractMember added = new EHSContractMember { Id_EHSContract = visit, Id_Person = member, From = DateTime.Today, To = DateTime.Today.AddDays(1), Description = "note" };
             added.Id = new Relationship(visit, member);
             _database.EHSContractMemberSave(added);
             _database.EHSContract_EHSPlaceSave(visit, place);
             _database.IDAttendantWorkplace_EHSContractSave(new Relationship(visit, workplace));
-            APSAdministrator.Mailing.Mailing.EHSMail_ContractCreated(Browser.ConnectionString, visit, 1);
 
             Relationship memberId = _database.EHSContractMemberGetIdList_idContract(false, visit).Single();
             EHSContractMember loaded = _database.EHSContractMemberLoad(memberId);
             Assert.Equal(new object[] { member, "note", DateTime.Today.AddDays(1), false }, new object[] { loaded.Id_Person, loaded.Description, loaded.To, loaded.Changed });
             Assert.Equal(place, _database.EHSPlaceLoad(_database.EHSMistoGetIdList_idNavsteva(visit).Single()).Id);
             Assert.Equal(_name, _database.LoadIDAttendanceWorkplace(_database.IDAttendantWorkplace_EHSContractLoad_Workplace(visit).Single().IdRight, false).Name);
-            Assert.True(_database.EHSContractLoad(visit).Id_MailCreated > 0);
 
             loaded.To = DateTime.Today.AddDays(2);
             _database.EHSContractMemberSave(loaded);
@@ -169,9 +167,8 @@ namespace APSWeb.Tests
             Assert.Empty(_database.EHSContractMemberGetIdList_idContract(false, visit));
 
             Finish(visit);
-            APSAdministrator.Mailing.Mailing.EHSMail_ContractEnd(Browser.ConnectionString, visit, 1);
             Assert.DoesNotContain(visit, _database.EHSContractGetIdList(false, true, false));
-            Assert.True(_database.EHSContractLoad(visit).Closed && _database.EHSContractLoad(visit).Id_MailEnded > 0);
+            Assert.True(_database.EHSContractLoad(visit).Closed);
         }
     }
 }

@@ -9,14 +9,9 @@ namespace APSWeb.Tests
     /// <summary>The visit mails behind EditEHSContract's licence check, called as the page calls them.</summary>
     public class EHSMailingTests
     {
-        private static int Insert(string sql, params object[] values)
-        {
-            return Convert.ToInt32(Browser.Sql(sql + "; select SCOPE_IDENTITY()", values));
-        }
-
         private static int Person(string name, string email)
         {
-            return Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, Email) values (1, 'Test', @p0, @p1)", name, email);
+            return Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, Email) values (1, 'Test', @p0, @p1)", name, email);
         }
 
         private static Mail MailOf(int visit, string column)
@@ -32,11 +27,11 @@ namespace APSWeb.Tests
             int registrant = Person(name + "z", name + "z@example.com");
             int informed = Person(name + "i", name + "i@example.com");
             int withoutAddress = Person(name + "n", null);
-            int place = Insert("insert into EHSMista (Nazev) values (@p0)", name);
+            int place = Browser.Insert("insert into EHSMista (Nazev) values (@p0)", name);
             Browser.Sql("insert into EHSMistaOsoby (ID_Misto, ID_Osoba) values (@p0, @p1), (@p0, @p2), (@p0, @p3)", place, informed, registrant, withoutAddress);
             DateTime from = DateTime.Today.AddDays(10);
             DateTime to = DateTime.Today.AddDays(31).AddSeconds(-1);
-            int visit = Insert("insert into EHSNavstevy (Nazev, PlatnostOd, PlatnostDo, ID_Uzel, ID_OdpovednaOsoba, ID_Zadavatel) values (@p0, @p1, @p2, 1, @p3, @p4)", name, from, to, responsible, registrant);
+            int visit = Browser.Insert("insert into EHSNavstevy (Nazev, PlatnostOd, PlatnostDo, ID_Uzel, ID_OdpovednaOsoba, ID_Zadavatel) values (@p0, @p1, @p2, 1, @p3, @p4)", name, from, to, responsible, registrant);
             Browser.Sql("insert into EHSNavstevyMista (ID_Navsteva, ID_Misto) values (@p0, @p1)", visit, place);
             Browser.Sql("insert into EHSNavstevyStavy (ID_Navsteva, Stav, DatumCas) values (@p0, 2, @p1)", visit, DateTime.Now);
 

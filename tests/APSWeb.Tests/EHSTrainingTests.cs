@@ -11,14 +11,9 @@ namespace APSWeb.Tests
     /// </summary>
     public class EHSTrainingTests
     {
-        private static int Insert(string sql, params object[] values)
-        {
-            return Convert.ToInt32(Browser.Sql(sql + "; select SCOPE_IDENTITY()", values));
-        }
-
         private static int ContractorFolder(string name)
         {
-            return Insert("insert into Uzly (ID_Rodic, Nazev) select Hodnota, @p0 from Promenne where Nazev = 'EHSContractorsRoot'", name);
+            return Browser.Insert("insert into Uzly (ID_Rodic, Nazev) select Hodnota, @p0 from Promenne where Nazev = 'EHSContractorsRoot'", name);
         }
 
         /// <summary>A contractor folder with one worker, a six-month qualification and its trainer, signed in.</summary>
@@ -31,8 +26,8 @@ namespace APSWeb.Tests
             public Setup()
             {
                 Folder = ContractorFolder(Name);
-                Worker = Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, OsobniCislo) values (@p0, @p1, 'Joe', 'W1')", Folder, Name);
-                Training = Insert("insert into EHSSkoleni (Nazev, Jednotka, Platnost) values (@p0, 2, 6)", Name);
+                Worker = Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, OsobniCislo) values (@p0, @p1, 'Joe', 'W1')", Folder, Name);
+                Training = Browser.Insert("insert into EHSSkoleni (Nazev, Jednotka, Platnost) values (@p0, 2, 6)", Name);
                 int trainer = TestPerson.Create(Name);
                 Browser.Sql("insert into EHSSkolitele (ID_Osoba, ID_Skoleni) values (@p0, @p1)", trainer, Training);
                 Browser.Sql("insert into UzlyPrava (ID_Uzel, ID_Osoba) values (@p0, @p1)", Folder, trainer);
@@ -58,10 +53,10 @@ namespace APSWeb.Tests
         {
             Setup s = new Setup();
             // the worker is a member of an open visit whose activity needs the qualification
-            int work = Insert("insert into EHSPrace (Nazev) values (@p0)", s.Name);
+            int work = Browser.Insert("insert into EHSPrace (Nazev) values (@p0)", s.Name);
             Browser.Sql("insert into EHSPraceSkoleni (ID_Prace, ID_Skoleni) values (@p0, @p1)", work, s.Training);
             DateTime visitEnd = DateTime.Today.AddMonths(3).AddSeconds(-1);
-            int visit = Insert("insert into EHSNavstevy (Nazev, PlatnostOd, PlatnostDo, ID_Uzel) values (@p0, @p1, @p2, @p3)", s.Name, DateTime.Today, visitEnd, s.Folder);
+            int visit = Browser.Insert("insert into EHSNavstevy (Nazev, PlatnostOd, PlatnostDo, ID_Uzel) values (@p0, @p1, @p2, @p3)", s.Name, DateTime.Today, visitEnd, s.Folder);
             Browser.Sql("insert into EHSNavstevyOsoby (ID_Navsteva, ID_Osoba, PlatnostOd, PlatnostDo) values (@p0, @p1, @p2, @p3)", visit, s.Worker, DateTime.Today, visitEnd);
             Browser.Sql("insert into EHSNavstevyStavy (ID_Navsteva, Stav, DatumCas) values (@p0, 2, @p1)", visit, DateTime.Now);
             Browser.Sql("insert into EHSPraceNavstevy (ID_Prace, ID_Navsteva) values (@p0, @p1)", work, visit);
@@ -119,8 +114,8 @@ namespace APSWeb.Tests
         public void ActivityIsAddedToAContractorFolderAndRemovedAndANewFolderGetsTheAutomaticOnes()
         {
             string name = TestPerson.UniqueName("act");
-            int work = Insert("insert into EHSPrace (Nazev) values (@p0)", name);
-            int automatic = Insert("insert into EHSPrace (Nazev, PriraditAutomaticky) values (@p0, @p1)", name + "A", true);
+            int work = Browser.Insert("insert into EHSPrace (Nazev) values (@p0)", name);
+            int automatic = Browser.Insert("insert into EHSPrace (Nazev, PriraditAutomaticky) values (@p0, @p1)", name + "A", true);
             int folder = ContractorFolder(name);
             Browser manager = Manager(name, work);
             string url = "EditFolderCompanyData.aspx?FolderId=" + folder;
@@ -152,8 +147,8 @@ namespace APSWeb.Tests
         public void ManagerWithoutPermissionForAnActivityIsRefusedItsRemoval()
         {
             string name = TestPerson.UniqueName("nr");
-            int work = Insert("insert into EHSPrace (Nazev) values (@p0)", name);
-            int other = Insert("insert into EHSPrace (Nazev) values (@p0)", name + "O");
+            int work = Browser.Insert("insert into EHSPrace (Nazev) values (@p0)", name);
+            int other = Browser.Insert("insert into EHSPrace (Nazev) values (@p0)", name + "O");
             int folder = ContractorFolder(name);
             Browser.Sql("insert into EHSPraceUzly (ID_Prace, ID_Uzel) values (@p0, @p1)", work, folder);
             Browser manager = Manager(name, other);

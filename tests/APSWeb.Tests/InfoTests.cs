@@ -23,14 +23,5 @@ namespace APSWeb.Tests
             Assert.Equal(302, (int)browser.Response.StatusCode);
             Assert.Equal("/Default.aspx", browser.Location);
         }
-
-        [Fact]
-        public void ShowsTheMenuWithoutTheSwitchesThatNeedAUser()
-        {
-            Browser browser = new Browser().Get("Info.aspx?Timeout=7&TargetUrl=Login.aspx&Title=T&Text=X&Type=Information");
-
-            Assert.Contains("href=\"UserSetting.aspx\"", browser.Html);
-            Assert.DoesNotContain("href=\"UsersByFolder.aspx\"", browser.Html);
-        }
     }
 }

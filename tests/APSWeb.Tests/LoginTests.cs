@@ -33,7 +33,7 @@ namespace APSWeb.Tests
         public void BlockedLoginIsRefused()
         {
             string login = "blocked" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
-            Browser.Sql("insert into Osoby (Prijmeni, Jmeno, LoginJmeno, LoginHeslo, Priznaky) values ('Blocked', 'User', @p0, @p1, 2)", login, "0DPiKuNIrrVmD8IUCuw1hQxNqZc=");
+            Browser.Sql("update Osoby set Priznaky = 2 where IDOsoba = @p0", TestPerson.Create(login));
 
             Browser browser = new Browser().LogIn(login.ToUpper(), "admin");
 

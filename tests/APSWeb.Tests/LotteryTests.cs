@@ -6,16 +6,21 @@ namespace APSWeb.Tests
 {
     public class LotteryTests
     {
-        /// <summary>A person with password admin and the given lottery role column set (none for null); returns its id.</summary>
+        /// <summary>A person with a login and the given lottery role column set (none for null); returns its id.</summary>
         private static int Person(string roleColumn, out string login)
         {
-            login = "ltr" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            return Convert.ToInt32(Browser.Sql("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, LoginJmeno, LoginHeslo, " + (roleColumn ?? "NahravaniDat") + ") values (1, 'Surname', @p0, @p0, '0DPiKuNIrrVmD8IUCuw1hQxNqZc=', @p1); select SCOPE_IDENTITY()", login, roleColumn != null));
+            login = TestPerson.UniqueName("ltr");
+            int id = TestPerson.Create(login);
+            if (roleColumn != null)
+            {
+                Browser.Sql("update Osoby set " + roleColumn + " = @p0 where IDOsoba = @p1", true, id);
+            }
+            return id;
         }
 
         private static int Draw(string time, int manager, int operatorId, bool executed = true)
         {
-            return Convert.ToInt32(Browser.Sql("insert into LtrLosovani (DatumACas, ID_Manager, ID_Operator, Provedeno) values (@p0, @p1, @p2, @p3); select SCOPE_IDENTITY()", DateTime.Parse(time), manager, operatorId, executed));
+            return Browser.Insert("insert into LtrLosovani (DatumACas, ID_Manager, ID_Operator, Provedeno) values (@p0, @p1, @p2, @p3)", DateTime.Parse(time), manager, operatorId, executed);
         }
 
         private static void Result(int draw, int person, int result)
@@ -80,8 +85,9 @@ namespace APSWeb.Tests
             string login, otherLogin;
             int executor = Person("LtrVykonavatel", out login);
             int other = Person("LtrVykonavatel", out otherLogin);
-            int own = Draw("2033-07-01 10:00", executor, executor);
-            int foreign = Draw("2033-07-01 11:00", other, other);
+            // operator and manager differ: the executor is the draw's manager
+            int own = Draw("2033-07-01 10:00", executor, other);
+            int foreign = Draw("2033-07-01 11:00", other, executor);
 
             Browser browser = ListFiltered(login, "2033/07/01", "2033/07/01");
 
@@ -105,7 +111,7 @@ namespace APSWeb.Tests
             Browser browser = new Browser().LogIn(login, "admin").Get("LTREditDraw.aspx?DrawId=" + draw);
             Assert.Contains("Lottery draw: 2034/01/15 13:45", browser.Html);
             string link = "LTREditDrawResult.aspx?DrawId=" + draw + "&amp;PersonId=" + drawn;
-            Assert.Contains(link + "\">Surname " + drawnLogin + "</a>", browser.Html);
+            Assert.Contains(link + "\">Test " + drawnLogin + "</a>", browser.Html);
             Assert.Contains("<h6>Unknown</h6>", browser.Html);
 
             string url = "LTREditDrawResult.aspx?DrawId=" + draw + "&PersonId=" + drawn;

@@ -15,14 +15,13 @@ namespace APSWeb.Tests
 
     public class PresenceTests
     {
-        private const string AdminPasswordHash = "0DPiKuNIrrVmD8IUCuw1hQxNqZc=";
         private static readonly DateTime Since = new DateTime(2024, 3, 5, 9, 15, 0);
         private const string SinceText = "2024&#47;03&#47;05 09:15:00";
 
         /// <summary>
         /// Folders A and B under the root, areas X and Y. P1 and P2 are in folder A, P3 in folder B;
         /// P1 and P3 are present in area X since <see cref="Since"/>. The login U (password admin)
-        /// is in folder A and has the right to folder A only.
+        /// has the right to folder A only.
         /// </summary>
         private class Scene
         {
@@ -31,24 +30,19 @@ namespace APSWeb.Tests
 
             public Scene()
             {
-                FolderA = Insert("insert into Uzly (ID_Rodic, Nazev) values (1, @p0)", "A" + S);
-                FolderB = Insert("insert into Uzly (ID_Rodic, Nazev) values (1, @p0)", "B" + S);
-                AreaX = Insert("insert into Oblasti (Nazev, PocetOsob) values (@p0, 2)", "X" + S);
-                AreaY = Insert("insert into Oblasti (Nazev) values (@p0)", "Y" + S);
-                P1 = Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, OsobniCislo) values (@p0, @p1, 'Jan', @p2)", FolderA, "P1" + S, "N1" + S);
-                P2 = Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno) values (@p0, @p1, 'Eva')", FolderA, "P2" + S);
-                P3 = Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno) values (@p0, @p1, 'Petr')", FolderB, "P3" + S);
+                FolderA = Browser.Insert("insert into Uzly (ID_Rodic, Nazev) values (1, @p0)", "A" + S);
+                FolderB = Browser.Insert("insert into Uzly (ID_Rodic, Nazev) values (1, @p0)", "B" + S);
+                AreaX = Browser.Insert("insert into Oblasti (Nazev, PocetOsob) values (@p0, 2)", "X" + S);
+                AreaY = Browser.Insert("insert into Oblasti (Nazev) values (@p0)", "Y" + S);
+                P1 = Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, OsobniCislo) values (@p0, @p1, 'Jan', @p2)", FolderA, "P1" + S, "N1" + S);
+                P2 = Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno) values (@p0, @p1, 'Eva')", FolderA, "P2" + S);
+                P3 = Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno) values (@p0, @p1, 'Petr')", FolderB, "P3" + S);
                 Browser.Sql("insert into Pritomnost (ID_Osoba, ID_Oblast, DatumACas) values (@p0, @p1, @p2), (@p3, @p1, @p2)", P1, AreaX, Since, P3);
-                int u = Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, LoginJmeno, LoginHeslo) values (@p0, @p1, 'User', @p1, @p2)", FolderA, Login, AdminPasswordHash);
+                int u = TestPerson.Create(Login);
                 Browser.Sql("insert into UzlyPrava (ID_Uzel, ID_Osoba) values (@p0, @p1)", FolderA, u);
             }
 
             public string Login { get { return "U" + S; } }
-        }
-
-        private static int Insert(string sql, params object[] values)
-        {
-            return Convert.ToInt32(Browser.Sql(sql + "; select SCOPE_IDENTITY()", values));
         }
 
         /// <summary>The event target of the link button showing the text.</summary>
@@ -127,8 +121,8 @@ namespace APSWeb.Tests
         {
             Scene scene = new Scene();
             int address = Math.Abs(scene.S.GetHashCode() % 1000000) + 1000;
-            int controller = Insert("insert into HWRidiciModuly (HWAdresa, Nazev) values (@p0, @p1)", address, "C" + scene.S);
-            int module = Insert("insert into HWModuly (ID_RidiciModul, HWAdresa, Nazev) values (@p0, 3, @p1)", controller, "M" + scene.S);
+            int controller = Browser.Insert("insert into HWRidiciModuly (HWAdresa, Nazev) values (@p0, @p1)", address, "C" + scene.S);
+            int module = Browser.Insert("insert into HWModuly (ID_RidiciModul, HWAdresa, Nazev) values (@p0, 3, @p1)", controller, "M" + scene.S);
             Browser.Sql("insert into HWSystemoveUdalosti (ID_Modul, CisloUdalosti, Popis) values (@p0, 7, 'Access granted')", module);
             Browser.Sql("insert into OblastiCtecky (HW_RidiciModul, HW_Ctecka, Smer, ID_Oblast) values (@p0, 3, 0, @p1)", address, scene.AreaX);
             DateTime at = DateTime.Today.AddDays(-1).AddHours(8).AddMinutes(30);
@@ -174,7 +168,7 @@ namespace APSWeb.Tests
         public void MenuLeavesOutThePagesSwitchedOffForTheUser()
         {
             string login = "V" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Browser.Sql("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, LoginJmeno, LoginHeslo) values (1, @p0, 'User', @p0, @p1)", login, AdminPasswordHash);
+            TestPerson.Create(login);
 
             Browser user = new Browser().LogIn(login, "admin").Get("PresenceOverview.aspx");
             Browser admin = new Browser().LogIn("admin", "admin").Get("PresenceOverview.aspx");

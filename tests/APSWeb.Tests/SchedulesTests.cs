@@ -13,7 +13,7 @@ namespace APSWeb.Tests
         private int CreateSchedule(bool write)
         {
             int person = TestPerson.Create(_login);
-            int id = Convert.ToInt32(Browser.Sql("insert into CasovePlany (Cislo, Nazev, Definice) values (6, @p0, @p1); select SCOPE_IDENTITY()", _login, new byte[64]));
+            int id = Browser.Insert("insert into CasovePlany (Cislo, Nazev, Definice) values (6, @p0, @p1)", _login, new byte[64]);
             Browser.Sql("insert into CasovePlanyOsoby (ID_CasovyPlan, ID_Osoba, Zapis) values (@p0, @p1, @p2)", id, person, write);
             return id;
         }

@@ -18,19 +18,14 @@ namespace APSWeb.Tests
         {
             _person = TestPerson.Create(_login);
             int function = TestPerson.AssignFunction(_person, _login + " open", 4, 21);
-            _closedIcon = Insert("insert into DRIkony (Obrazek) values (@p0)", new byte[] { 1 });
-            _openIcon = Insert("insert into DRIkony (Obrazek) values (@p0)", new byte[] { 2 });
-            _closed = Insert("insert into DRStavy (Nazev, ID_Ikona) values ('Closed', @p0)", _closedIcon);
-            _open = Insert("insert into DRStavy (Nazev, ID_Ikona) values ('Open', @p0)", _openIcon);
-            int family = Insert("insert into DRSkupiny (Nazev) values (@p0)", _login);
-            _resource = Insert("insert into DRProstredky (ID_Skupina, Nazev) values (@p0, @p1)", family, _login + " gate");
+            _closedIcon = Browser.Insert("insert into DRIkony (Obrazek) values (@p0)", new byte[] { 1 });
+            _openIcon = Browser.Insert("insert into DRIkony (Obrazek) values (@p0)", new byte[] { 2 });
+            _closed = Browser.Insert("insert into DRStavy (Nazev, ID_Ikona) values ('Closed', @p0)", _closedIcon);
+            _open = Browser.Insert("insert into DRStavy (Nazev, ID_Ikona) values ('Open', @p0)", _openIcon);
+            int family = Browser.Insert("insert into DRSkupiny (Nazev) values (@p0)", _login);
+            _resource = Browser.Insert("insert into DRProstredky (ID_Skupina, Nazev) values (@p0, @p1)", family, _login + " gate");
             Browser.Sql("insert into DRPravidla (ID_Prostredek, Hodnota, ID_Stav, ID_UzivatelskaFunkce) values (@p0, -1, @p1, null), (@p0, 1, @p2, @p3)", _resource, _closed, _open, function);
             Browser.Sql("insert into OsobyDRProstredky (ID_Osoba, ID_Prostredek) values (@p0, @p1)", _person, _resource);
-        }
-
-        private static int Insert(string sql, params object[] values)
-        {
-            return Convert.ToInt32(Browser.Sql(sql + "; select SCOPE_IDENTITY()", values));
         }
 
         [Fact]

@@ -17,8 +17,7 @@ namespace APSWeb.Tests
         /// <summary>Creates the person and returns its id.</summary>
         public static int Create(string login, bool dataUpload = false)
         {
-            Browser.Sql("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, LoginJmeno, LoginHeslo, NahravaniDat) values (1, 'Test', @p0, @p0, @p1, @p2)", login, PasswordHash, dataUpload);
-            return (int)Browser.Sql("select IDOsoba from Osoby where LoginJmeno = @p0", login);
+            return Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, LoginJmeno, LoginHeslo, NahravaniDat) values (1, 'Test', @p0, @p0, @p1, @p2)", login, PasswordHash, dataUpload);
         }
 
         /// <summary>Creates a user function and assigns it to the person; returns its id.</summary>

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SqlClient;
 
 namespace APS400nAdministrator.Database
 {
@@ -36,30 +34,9 @@ namespace APS400nAdministrator.Database
         /// </summary>
         private List<int> GetIdList_idOsoba(string idColumn, string table, int idOsoba, bool includeDeleted, bool onlyValid)
         {
-            List<int> ids = new List<int>();
-
-            using (SqlConnection conn = new SqlConnection(_connectionString))
-            {
-                conn.Open();
-
-                SqlCommand cmd = conn.CreateCommand();
-                cmd.CommandType = CommandType.Text;
-                cmd.CommandText = "select " + idColumn + " from " + table + " where ID_Osoba = @IdOsoba"
-                    + (includeDeleted ? string.Empty : " and Smazano = @Smazano")
-                    + (onlyValid ? " and (PlatnostDo is null or PlatnostDo >= GetDate())" : string.Empty);
-                cmd.Parameters.AddWithValue("@IdOsoba", idOsoba);
-                cmd.Parameters.AddWithValue("@Smazano", false);
-
-                using (SqlDataReader reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        ids.Add(reader.GetInt32(0));
-                    }
-                }
-            }
-
-            return ids;
+            return ReadIdList("select " + idColumn + " from " + table + " where ID_Osoba = @IdOsoba"
+                + (includeDeleted ? string.Empty : " and Smazano = 0")
+                + (onlyValid ? " and (PlatnostDo is null or PlatnostDo >= GetDate())" : string.Empty), "@IdOsoba", idOsoba);
         }
     }
 }

@@ -180,7 +180,7 @@ namespace APS400nAdministrator.Database
         /// <param name="status">aktuální stav</param>
         public int EHSContractHistoryGetCount(DateTime? from, DateTime? to, int? idFolder, EHSStatuses? status)
         {
-            List<int> count = ReadHistory("select cast(count(*) as int) from EHSNavstevy n", string.Empty, from, to, idFolder, status);
+            List<int> count = ReadHistory("select cast(count(*) as int) from EHSNavstevy n", string.Empty, from, to, idFolder, status, 0, 0);
             return count[0];
         }
 
@@ -196,11 +196,11 @@ namespace APS400nAdministrator.Database
         public List<int> EHSContractHistoryGetIdList(DateTime? from, DateTime? to, int? idFolder, EHSStatuses? status, int page, int pageSize)
         {
             return ReadHistory("select IDNavsteva from EHSNavstevy n",
-                " order by PlatnostDo desc, IDNavsteva desc offset " + ((page - 1) * pageSize) + " rows fetch next " + pageSize + " rows only",
-                from, to, idFolder, status);
+                " order by PlatnostDo desc, IDNavsteva desc offset @Preskocit rows fetch next @Pocet rows only",
+                from, to, idFolder, status, (page - 1) * pageSize, pageSize);
         }
 
-        private List<int> ReadHistory(string select, string order, DateTime? from, DateTime? to, int? idFolder, EHSStatuses? status)
+        private List<int> ReadHistory(string select, string order, DateTime? from, DateTime? to, int? idFolder, EHSStatuses? status, int skip, int pageSize)
         {
             List<int> ids = new List<int>();
 
@@ -233,6 +233,11 @@ namespace APS400nAdministrator.Database
                 {
                     cmd.Parameters.AddWithValue("@Upravena", (int)EHSStatuses.Edited);
                     cmd.Parameters.AddWithValue("@Stav", (int)status.Value);
+                }
+                if (pageSize > 0)
+                {
+                    cmd.Parameters.AddWithValue("@Preskocit", skip);
+                    cmd.Parameters.AddWithValue("@Pocet", pageSize);
                 }
 
                 using (SqlDataReader reader = cmd.ExecuteReader())

@@ -84,7 +84,8 @@ namespace APS400nAdministrator.Database
         /// <param name="folders">celý strom, podle kterého se hledají nadřazené složky</param>
         public bool IsAuthorizedUser(IDPerson person, IDFolder folder, IDFolderCollection folders)
         {
-            if (person == null || folder == null)
+            // EditFolderCompanyData předá null, když nadřazená složka nové složky není
+            if (folder == null)
             {
                 return false;
             }
@@ -94,24 +95,7 @@ namespace APS400nAdministrator.Database
                 return true;
             }
 
-            List<int> rights = new List<int>();
-            using (SqlConnection conn = new SqlConnection(_connectionString))
-            {
-                conn.Open();
-
-                SqlCommand cmd = conn.CreateCommand();
-                cmd.CommandType = CommandType.Text;
-                cmd.CommandText = "select ID_Uzel from UzlyPrava where ID_Osoba = @IdOsoba";
-                cmd.Parameters.AddWithValue("@IdOsoba", person.Id);
-
-                using (SqlDataReader reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        rights.Add(reader.GetInt32(0));
-                    }
-                }
-            }
+            List<int> rights = GetAssignedFolders(person);
 
             Dictionary<int, IDFolder> byId = new Dictionary<int, IDFolder>();
             foreach (IDFolder f in folders)

@@ -12,16 +12,12 @@ namespace APS400nAdministrator.Database
     public partial class IDDatabase
     {
         /// <summary>
-        /// Uživatelské funkce přiřazené osobě; pro null prázdný seznam
+        /// Uživatelské funkce přiřazené osobě
         /// </summary>
         /// <param name="person">osoba</param>
         public List<AssignedUserEvent> GetAssignedUserEvents(IDPerson person)
         {
             List<AssignedUserEvent> events = new List<AssignedUserEvent>();
-            if (person == null)
-            {
-                return events;
-            }
 
             using (SqlConnection conn = new SqlConnection(_connectionString))
             {

@@ -24,6 +24,7 @@ namespace APS400nAdministrator.Database
         public IDPerson GetIDPerson(int id)
         {
             IDPerson person = LoadIDPersonShort(id);
+            // EditUser.aspx čte osobu s Id 0 jako osobu, která není
             if (person == null)
             {
                 return new IDPerson();
@@ -47,6 +48,7 @@ namespace APS400nAdministrator.Database
         /// <param name="person">osoba, může být null</param>
         public void LoadIDPerson(IDPerson person)
         {
+            // EventsByUser předá přihlášeného uživatele, null když už není, a pak ho odhlásí
             if (person == null)
             {
                 return;

@@ -155,16 +155,11 @@ namespace APS400nAdministrator.Database
         }
 
         /// <summary>
-        /// Vyjme osobu z oblasti, ve které je: smaže její přítomnost a sníží počet osob v oblasti; null přeskočí
+        /// Vyjme osobu z oblasti, ve které je: smaže její přítomnost a sníží počet osob v oblasti
         /// </summary>
         /// <param name="person">osoba</param>
         public void DeletePresenceFlag(IDPerson person)
         {
-            if (person == null)
-            {
-                return;
-            }
-
             using (SqlConnection conn = new SqlConnection(_connectionString))
             {
                 conn.Open();

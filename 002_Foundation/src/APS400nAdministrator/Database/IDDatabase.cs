@@ -16,7 +16,6 @@ namespace APS400nAdministrator.Database
         private const string PersonShortColumns = "IDOsoba, ID_Uzel, TypKarty, Prijmeni, RodnePrijmeni, Jmeno, Titul, OsobniCislo, LoginJmeno, SpravceUzivatelu, EHSManager, EHSAdministrator, LtrVykonavatel, LtrOperator, LtrManager, NahravaniDat, Administrator, SpravceSlozky";
 
         private string _connectionString;
-        private bool _hardwareData;
 
         /// <summary>
         /// Konstruktor
@@ -34,7 +33,6 @@ namespace APS400nAdministrator.Database
         public IDDatabase(string connectionString, bool hardwareData)
         {
             _connectionString = connectionString;
-            _hardwareData = hardwareData;
         }
 
         /// <summary>

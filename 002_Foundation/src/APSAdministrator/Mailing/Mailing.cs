@@ -15,9 +15,9 @@ namespace APSAdministrator.Mailing
     public static class Mailing
     {
         /// <summary>
-        /// Kolik dní před koncem návštěvy jde mail o blížícím se konci, když proměnná EHSMailNearEndDays není
+        /// Kolik dní před koncem návštěvy jde mail o blížícím se konci
         /// </summary>
-        private const int DefaultNearEndDays = 7;
+        private const int NearEndDays = 7;
 
         /// <summary>
         /// Nová návštěva: mail o vytvoření hned, o zahájení k jejímu začátku, o blížícím se konci a o vypršení k jejímu konci
@@ -74,13 +74,11 @@ namespace APSAdministrator.Mailing
         }
 
         /// <summary>
-        /// Zařadí maily o blížícím se konci (EHSMailNearEndDays dní před ním) a o vypršení návštěvy
+        /// Zařadí maily o blížícím se konci (NearEndDays dní před ním) a o vypršení návštěvy
         /// </summary>
         private static void QueueEnd(string connectionString, EHSContract contract, string company, DateTime now, int idPerson, List<int> recipients)
         {
-            int days = new IDDatabase(connectionString).ReadPromennaValue("EHSMailNearEndDays", DefaultNearEndDays);
-
-            contract.Id_MailNearEnd = Queue(connectionString, "Visit ends soon", contract, company, Later(now, contract.To.Date.AddDays(-days)), idPerson, recipients);
+            contract.Id_MailNearEnd = Queue(connectionString, "Visit ends soon", contract, company, Later(now, contract.To.Date.AddDays(-NearEndDays)), idPerson, recipients);
             contract.Id_MailExpired = Queue(connectionString, "Visit expired", contract, company, Later(now, contract.To), idPerson, recipients);
         }
 
