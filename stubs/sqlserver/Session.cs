@@ -389,7 +389,7 @@ namespace SqlServerStandIn
             if (c.Kind == ColKind.Decimal)
             {
                 Match m = Regex.Match(pgType, @"\(\d+,\s*(\d+)\)");
-                c.Scale = m.Success ? int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : pgType == "money" ? 2 : -1;
+                c.Scale = m.Success ? int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : -1;
             }
             return c;
         }

@@ -291,30 +291,7 @@ namespace APS400nAdministrator.Database
         /// </summary>
         private List<Relationship> ReadPairList(string sql, string parameter, int value)
         {
-            List<Relationship> pairs = new List<Relationship>();
-
-            using (SqlConnection conn = new SqlConnection(_connectionString))
-            {
-                conn.Open();
-
-                SqlCommand cmd = conn.CreateCommand();
-                cmd.CommandType = CommandType.Text;
-                cmd.CommandText = sql;
-                if (parameter != null)
-                {
-                    cmd.Parameters.AddWithValue(parameter, value);
-                }
-
-                using (SqlDataReader reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        pairs.Add(new Relationship(reader.GetInt32(0), reader.GetInt32(1)));
-                    }
-                }
-            }
-
-            return pairs;
+            return ReadList(sql, parameter, value, reader => new Relationship(reader.GetInt32(0), reader.GetInt32(1)));
         }
 
         /// <summary>

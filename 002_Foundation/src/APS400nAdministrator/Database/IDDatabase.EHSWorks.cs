@@ -1,4 +1,5 @@
 using APS400nAdministrator.Core;
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -130,7 +131,15 @@ namespace APS400nAdministrator.Database
         /// </summary>
         private List<int> ReadIdList(string sql, string parameter, int value)
         {
-            List<int> ids = new List<int>();
+            return ReadList(sql, parameter, value, reader => reader.GetInt32(0));
+        }
+
+        /// <summary>
+        /// Řádky dotazu s nejvýš jedním parametrem, každý převedený funkcí read
+        /// </summary>
+        private List<T> ReadList<T>(string sql, string parameter, int value, Func<SqlDataReader, T> read)
+        {
+            List<T> rows = new List<T>();
 
             using (SqlConnection conn = new SqlConnection(_connectionString))
             {
@@ -148,12 +157,12 @@ namespace APS400nAdministrator.Database
                 {
                     while (reader.Read())
                     {
-                        ids.Add(reader.GetInt32(0));
+                        rows.Add(read(reader));
                     }
                 }
             }
 
-            return ids;
+            return rows;
         }
     }
 }

@@ -79,27 +79,7 @@ namespace APS400nAdministrator.Database
         /// <param name="person">osoba</param>
         public List<int> GetAssignedFolders(IDPerson person)
         {
-            List<int> folderIds = new List<int>();
-
-            using (SqlConnection conn = new SqlConnection(_connectionString))
-            {
-                conn.Open();
-
-                SqlCommand cmd = conn.CreateCommand();
-                cmd.CommandType = CommandType.Text;
-                cmd.CommandText = "select ID_Uzel from UzlyPrava where ID_Osoba = @IdOsoba";
-                cmd.Parameters.AddWithValue("@IdOsoba", person.Id);
-
-                using (SqlDataReader reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        folderIds.Add(reader.GetInt32(0));
-                    }
-                }
-            }
-
-            return folderIds;
+            return ReadIdList("select ID_Uzel from UzlyPrava where ID_Osoba = @IdOsoba", "@IdOsoba", person.Id);
         }
 
         /// <summary>
