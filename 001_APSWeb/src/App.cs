@@ -576,7 +576,9 @@ namespace APSWeb
 
             if (im.Width != canvasWidth || im.Height != canvasHeight)
             {
-                im = ResizeCanvas(im, canvasWidth, canvasHeight);
+                Image fitted = im;
+                im = ResizeCanvas(fitted, canvasWidth, canvasHeight);
+                fitted.Dispose();
             }
 
             byte[] imageBytes;
@@ -585,6 +587,7 @@ namespace APSWeb
                 im.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                 imageBytes = ms.ToArray();
             }
+            im.Dispose();
             return "data:image/jpeg;base64," + Convert.ToBase64String(imageBytes, 0, imageBytes.Length);
         }
 
@@ -609,6 +612,7 @@ namespace APSWeb
                 im.Width,
                 im.Height);
 
+            g.Dispose();
             return background;
         }
 
@@ -688,7 +692,8 @@ namespace APSWeb
 
         /// <summary>
         /// Card holders are shown as family name, given name and an optional title; other card
-        /// types use surname and name, with a leading non-breaking space for list layout.
+        /// types use surname and name. The names are HTML-encoded behind a leading non-breaking
+        /// space for list layout.
         /// </summary>
         public static string GetIDPersonTextInList(IDPerson p)
         {
@@ -696,11 +701,11 @@ namespace APSWeb
 
             if (p.PersonalCardType == PersonalCardTypes.PersCard)
             {
-                retVal += "&nbsp;" + p.Family + " " + p.Name + (p.Title == string.Empty ? string.Empty : ", " + p.Title);
+                retVal += "&nbsp;" + HttpUtility.HtmlEncode(p.Family + " " + p.Name + (p.Title == string.Empty ? string.Empty : ", " + p.Title));
             }
             else
             {
-                retVal += "&nbsp;" + p.Surname + " " + p.Name;
+                retVal += "&nbsp;" + HttpUtility.HtmlEncode(p.Surname + " " + p.Name);
             }
             return retVal;
         }

@@ -270,11 +270,10 @@ namespace APSWeb
                     contracts.Add(contract);
                 }
 
-                // These ids come from the same call as permissionIds. The loop below also adds
-                // each permission's Id_EHSWork to permissionIds, and line 611 checks activity ids
-                // against that list.
+                // The loop below adds each permission's Id_EHSWork to permissionIds, and the rows
+                // check their activity ids against that list.
                 List<int> filteredContractsIds = database.EHSRequestPermissionGetIdList_idOsoba(loggedInsUser.Id, false, true);
-                var permissionIds = database.EHSRequestPermissionGetIdList_idOsoba(loggedInsUser.Id, false, true);
+                var permissionIds = new List<int>();
                 foreach (int filteredContractsId in filteredContractsIds)
                 {
                     EHSRequestPermission filteredContract = database.EHSRequestPermissionLoad(filteredContractsId);
@@ -525,6 +524,7 @@ namespace APSWeb
                 hpRDTTh_2l.Value = rsRDTTh_2l;
                 hpRDTFr_2l.Value = rsRDTFr_2l;
                 hpRDTSa_2l.Value = rsRDTSa_2l;
+                hpRDTWeek_2l.Value = rsRDTWeek_2l;
 
                 // This checks the count before any filtering. The sort headers and filter row
                 // appear whenever contracts exist, even if the filters leave no rows.

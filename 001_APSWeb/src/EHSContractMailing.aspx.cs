@@ -262,8 +262,8 @@ namespace APSWeb
                 IDFolder folder = database.LoadIDStromItem(selectedContract.Id_Folder);
                 //string for main heading
                 string contractMailingInfo = string.Format(this.rsContractFormatter,
-                                                           string.IsNullOrWhiteSpace(folder.CompanyName) ? folder.Name : folder.CompanyName, // if company name is null, use folder name 
-                                                           selectedContract.Name,
+                                                           Server.HtmlEncode(string.IsNullOrWhiteSpace(folder.CompanyName) ? folder.Name : folder.CompanyName), // if company name is null, use folder name 
+                                                           Server.HtmlEncode(selectedContract.Name),
                                                            selectedContract.From.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture),
                                                            selectedContract.To.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture));
 
@@ -401,7 +401,7 @@ namespace APSWeb
                             lastAttempt = string.Format(task.LastAttempt.Value.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture), new object[0]);
                         }
 
-                        addresses = addresses + destinationPerson.EMail + " (" + Event + (lastAttempt == string.Empty ? string.Empty : " - " + lastAttempt) + "), ";
+                        addresses = addresses + Server.HtmlEncode(destinationPerson.EMail) + " (" + Event + (lastAttempt == string.Empty ? string.Empty : " - " + lastAttempt) + "), ";
                     }
 
                     if (addresses.Length > 0)

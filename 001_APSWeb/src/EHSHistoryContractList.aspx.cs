@@ -467,6 +467,7 @@ namespace APSWeb
                 hpRDTTh_2l.Value = rsRDTTh_2l;
                 hpRDTFr_2l.Value = rsRDTFr_2l;
                 hpRDTSa_2l.Value = rsRDTSa_2l;
+                hpRDTWeek_2l.Value = rsRDTWeek_2l;
 
                 // fill the filter controls content (dropdown, date)
                 if (!IsPostBack)
@@ -592,9 +593,18 @@ namespace APSWeb
                     paginationContainer.Attributes["style"] = "display: none;";
                 }
 
+                // The users header sorts the list: SetSortOrder keeps its order in session, and the
+                // query orders the visits by their number of members.
+                CommonResources.EHSContractsOrderBy orderBy = (CommonResources.EHSContractsOrderBy)Session["EHSContractList_OrderBy"];
+                bool? membersDescending = null;
+                if (orderBy != null && orderBy.sortOptions == CommonResources.EHSContractSortOptions.Users)
+                {
+                    membersDescending = orderBy.sortOrder == CommonResources.SortOrder.Descending;
+                }
+
                 // The same filters as the count query are used, so the page contents match the
                 // total the pager was built from.
-                List<int> ids = database.EHSContractHistoryGetIdList(filter_From, filter_To, filter_CompanyId, filter_Status, pageNumber, 20);
+                List<int> ids = database.EHSContractHistoryGetIdList(filter_From, filter_To, filter_CompanyId, filter_Status, pageNumber, 20, membersDescending);
                 List<EHSContract> contracts = new List<EHSContract>();
 
                 foreach (int id in ids)
@@ -651,10 +661,10 @@ namespace APSWeb
                 }
 
                 #region management of person permissions in relation to EHS
-                // These ids come from the signed-in person's permission records. The loop appends
-                // each permission's EHSWork id to the second list.
+                // These ids come from the signed-in person's permission records. The loop collects
+                // each permission's EHSWork id in the second list.
                 List<int> idEHSRequestPermissionList = database.EHSRequestPermissionGetIdList_idOsoba(person.Id, false, true);
-                List<int> idEHSWorkList = database.EHSRequestPermissionGetIdList_idOsoba(person.Id, false, true);
+                List<int> idEHSWorkList = new List<int>();
 
                 foreach (int idEHSRequestPermission in idEHSRequestPermissionList)
                 {
@@ -913,6 +923,7 @@ namespace APSWeb
         protected void usersButton_Click(object sender, EventArgs e)
         {
             SetSortOrder(CommonResources.EHSContractSortOptions.Users);
+            ApplyFilter();
             Response.Redirect(Request.RawUrl);
         }
 

@@ -213,6 +213,9 @@ namespace APSWeb
                         // and tabs is that depth.
                         while (folders.Count > 0)
                         {
+                            // A pass that places nothing leaves folders whose parent is not in
+                            // the tree (a second root); they are left out instead of looping on.
+                            int remainingBefore = folders.Count;
                             for (int i = 0; i < foldersForDropdown.Count; i++)
                             {
                                 int inserted = 0;
@@ -254,6 +257,8 @@ namespace APSWeb
                             }
 
                             tabs++;
+                            if (folders.Count == remainingBefore)
+                                break;
                         }
                     }
 

@@ -404,7 +404,7 @@ namespace APSWeb
                     phPersonWithToolTip.Controls.Add(ltPersonLabel);
                     ltPerson.Text = rsVehicle;
                 }
-                ltPersonData.Text = CommonResources.GetHeading(App.GetIDPersonText(_selectedPerson), 5, false);
+                ltPersonData.Text = CommonResources.GetHeading(HttpUtility.HtmlEncode(App.GetIDPersonText(_selectedPerson)), 5, false);
 
                 Label ltTrainingLabel = CommonResources.GetLabelWithTooltip(rsTraining, rsTrainingToolTip);
                 phTrainingWithToolTip.Controls.Add(ltTrainingLabel);

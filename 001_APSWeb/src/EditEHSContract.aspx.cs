@@ -839,6 +839,8 @@ namespace APSWeb
             int i = 1;
             while (sourceList.Count > 0)
             {
+              // Folders whose parent is not in the tree (a second root) are left out instead of looping on
+              int remainingBefore = sourceList.Count;
               for (int j = 0; j < targetList.Count; j++)
               {
                 int numOfChildren = 0;
@@ -867,6 +869,7 @@ namespace APSWeb
                 j = j + numOfChildren;
               }
               i++;
+              if (sourceList.Count == remainingBefore) break;
             }
           }
 
@@ -1311,7 +1314,7 @@ namespace APSWeb
 
     private void DeletePlaceDlgYes_Click(object sender, EventArgs e)
     {
-      var item = _places.Single(x => x.Id.ToString() == hpShowSelectPlaceDlgSelectedPlace.Value);
+      var item = _places.Single(x => x.Id.ToString() == hpShowSelectPlaceDlgSelectedPlace.Value && !x.Deleted);
       item.Deleted = true;
       lbPlaces.Items.Remove(lbPlaces.SelectedItem);
       ViewState["Places"] = _places;
@@ -1670,6 +1673,8 @@ namespace APSWeb
         int i = 1;
         while (sourceList.Count > 0)
         {
+          // Folders whose parent is not in the tree (a second root) are left out instead of looping on
+          int remainingBefore = sourceList.Count;
           for (int j = 0; j < targetList.Count; j++)
           {
             int numOfChildren = 0;
@@ -1698,6 +1703,7 @@ namespace APSWeb
             j = j + numOfChildren;
           }
           i++;
+          if (sourceList.Count == remainingBefore) break;
         }
       }
 
@@ -1830,7 +1836,7 @@ namespace APSWeb
 
     private void DeleteActivityDlgYes_Click(object sender, EventArgs e)
     {
-      var item = _activities.Single(x => x.IdLeft.ToString() == hpSelectActivityDlgSelectedActivity.Value);
+      var item = _activities.Single(x => x.IdLeft.ToString() == hpSelectActivityDlgSelectedActivity.Value && !x.Deleted);
       item.Deleted = true;
       lbActivity.Items.Remove(lbActivity.SelectedItem);
       ViewState["Activities"] = _activities;
@@ -1985,7 +1991,7 @@ namespace APSWeb
 
       foreach (ListItem lbi in lbPersons.Items)
       {
-        UnderColor(li, null);
+        UnderColor(lbi, null);
       }
       
     }
@@ -2089,6 +2095,9 @@ namespace APSWeb
 
     private void DeleteDlgButtonYes_Click(object sender, EventArgs e)
     {
+      // Only a saved visit in full edit may be deleted, as the delete button shows
+      if (_editableStatus != EditableStatus.FullEdit || _selectedContractId == 0) return;
+
       // Delete
       APS400nAdministrator.Database.IDDatabase db;
 
@@ -2392,8 +2401,8 @@ namespace APSWeb
         }
       }
 
-      // Save places
-      for (int i = _places.Count - 1; i >= 0; i--)
+      // Save places, in the order they were listed, so a removed place added again stays
+      for (int i = 0; i < _places.Count; i++)
       {
         if (_places[i].Changed)
         {

@@ -333,12 +333,11 @@ namespace APSWeb
                 // load activities for display
                 if (!IsPostBack)
                 {
-                    // The setting defaults to 1 when absent. A hidden row is styled "hide" and its
-                    // text box is not filled.
+                    // The setting defaults to 1 when absent. A hidden row is styled "hide"; its text
+                    // box is filled all the same, so Save writes the stored name back.
                     if ((Availability)(int)_database.ReadPromennaValue("WebAWP_EF_Name", 1) == Availability.Hidden)
                         companyNameRow.Attributes["class"] = "hide";
-                    else
-                        tbName.Text = _selectedFolder.CompanyName;
+                    tbName.Text = _selectedFolder.CompanyName;
 
                     if ((Availability)(int)_database.ReadPromennaValue("WebAWP_EF_Checkbox", 1) == Availability.Hidden)
                         companyCheckboxRow.Attributes["class"] = "hide";
@@ -596,10 +595,10 @@ namespace APSWeb
         }
         private void DeleteActivityDlgYes_Click(object sender, EventArgs e)
         {
-            // The Id comes from the hidden field set by Remove. Single throws if no entry or more
-            // than one entry has that Id. The entry is flagged, not removed, so Save can delete
-            // the stored assignment.
-            _activities.Single(x => x.Id.ToString() == hpSelectActivityDlgSelectedActivity.Value).Deleted = true;
+            // The Id comes from the hidden field set by Remove. Only the listed entry is taken: one
+            // removed before and added again stays flagged beside it. The entry is flagged, not
+            // removed, so Save can delete the stored assignment.
+            _activities.Single(x => x.Id.ToString() == hpSelectActivityDlgSelectedActivity.Value && !x.Deleted).Deleted = true;
             lbActivity.Items.Remove(lbActivity.SelectedItem);
             ViewState["Activities"] = _activities;
             hpValuesChanged.Value = "true";

@@ -528,7 +528,7 @@ namespace APSWeb
                                     <h4>{0}</h4>
                                 </div>
                             </div>
-                        ", strHeading);
+                        ", HttpUtility.HtmlEncode(strHeading));
 
                 tab1.Text = string.Format(@"<a href=""#panel1"">{0}</a>", (_type == PersonalCardTypes.PersCard) ? rsTabPersonalData : rsTabTechnicalData);
                 tab2.Text = string.Format(@"<a href=""#panel2"">{0}</a>", (_type == PersonalCardTypes.PersCard) ? rsTabLoginAndAuthorization : rsTabAuthorization);
@@ -900,7 +900,7 @@ namespace APSWeb
                         tbName.Text = person.Name;
                         tbFunction.Text = person.WorkFunction;
 
-                        tbNote.InnerHtml = person.Note;
+                        tbNote.InnerText = person.Note;
 
                         if (person.Portrait != null)
                         {
@@ -909,10 +909,8 @@ namespace APSWeb
 
                             try
                             {
-                                using (MemoryStream ms = new MemoryStream(person.Portrait))
-                                {
-                                    tmpImg = System.Drawing.Image.FromStream(ms);
-                                }
+                                // The stream stays open: the image reads from it for as long as it is used.
+                                tmpImg = System.Drawing.Image.FromStream(new MemoryStream(person.Portrait));
                             }
                             catch (ArgumentException)
                             {
@@ -1063,7 +1061,7 @@ namespace APSWeb
                 createAndSendCredentialsButton.Click += new EventHandler(CreateAndSendCredentialsButton_Click);
 
                 DeleteUserDlg.Attributes["Title"] = rsDeleteUserDlgTitle;
-                DeleteUserDlgLabel.Text = string.Format("<p>" + rsDeleteUserDlgQuestion + "</p>", "<strong>" + person.ToString() + "</strong>");
+                DeleteUserDlgLabel.Text = string.Format("<p>" + rsDeleteUserDlgQuestion + "</p>", "<strong>" + HttpUtility.HtmlEncode(person.ToString()) + "</strong>");
                 DeleteUserDlgButtonYes.Text = rsYes;
                 DeleteUserDlgButtonNo.Text = rsNo;
 
@@ -1074,7 +1072,7 @@ namespace APSWeb
                 if (lbPersonalDocuments.SelectedItem != null)
                     documentName = lbPersonalDocuments.SelectedItem.Text;
                 DeleteDocumentDlg.Attributes["Title"] = rsDeleteDocumentDlgTitle;
-                DeleteDocumentDlgLabel.Text = string.Format("<p>" + rsDeleteDocumentDlgQuestion + "</p>", "<strong>" + documentName + "</strong>");
+                DeleteDocumentDlgLabel.Text = string.Format("<p>" + rsDeleteDocumentDlgQuestion + "</p>", "<strong>" + HttpUtility.HtmlEncode(documentName) + "</strong>");
                 DeleteDocumentDlgButtonYes.Text = rsYes;
                 DeleteDocumentDlgButtonNo.Text = rsNo;
 
@@ -1105,19 +1103,19 @@ namespace APSWeb
                 FileNotImageDlgOK.Text = rsOk;
 
                 AuthenticationDataDlg.Attributes["Title"] = rsAuthenticationDataDlgTitle;
-                AuthenticationDataDlgLabel.Text = string.Format("<p>" + rsAuthenticationDataDlgQuestion + "</p>", person.Family);
+                AuthenticationDataDlgLabel.Text = string.Format("<p>" + rsAuthenticationDataDlgQuestion + "</p>", HttpUtility.HtmlEncode(person.Family));
                 AuthenticationDataDlgYes.Text = rsYes;
                 AuthenticationDataDlgYes.Click += new EventHandler(AuthenticationDataDlgYes_Click);
                 AuthenticationDataDlgNo.Text = rsNo;
 
                 CreateAndSendCredentialsDlg.Attributes["Title"] = rsCreateAndSendCredentialsDlgTitle;
-                CreateAndSendCredentialsDlgLabel.Text = string.Format("<p>" + rsCreateAndSendCredentialsDlgQuestion + "</p>", tbFamily.Text);
+                CreateAndSendCredentialsDlgLabel.Text = string.Format("<p>" + rsCreateAndSendCredentialsDlgQuestion + "</p>", HttpUtility.HtmlEncode(tbFamily.Text));
                 CreateAndSendCredentialsDlgYes.Text = rsYes;
                 CreateAndSendCredentialsDlgYes.Click += new EventHandler(CreateAndSendCredentialsDlgYes_Click);
                 CreateAndSendCredentialsDlgNo.Text = rsNo;
 
                 EmailInvalidDlg.Attributes["Title"] = rsEmailInvalidDlgTitle;
-                EmailInvalidDlgLabel.Text = string.Format("<p>" + rsEmailInvalidDlgInfo + "</p>", person.EMail);
+                EmailInvalidDlgLabel.Text = string.Format("<p>" + rsEmailInvalidDlgInfo + "</p>", HttpUtility.HtmlEncode(person.EMail));
                 EmailInvalidDlgOK.Text = rsOk;
 
                 SMTPInvalidDlg.Attributes["Title"] = rsSMTPInvalidDlgTitle;
@@ -1129,11 +1127,11 @@ namespace APSWeb
                 AWPAddressEmptyDlgOK.Text = rsOk;
 
                 MailErrorDlg.Attributes["Title"] = rsMailErrorDlgTitle;
-                MailErrorDlgLabel.Text = string.Format("<p>" + rsMailErrorDlgInfo + "</p>", person.EMail);
+                MailErrorDlgLabel.Text = string.Format("<p>" + rsMailErrorDlgInfo + "</p>", HttpUtility.HtmlEncode(person.EMail));
                 MailErrorDlgOK.Text = rsOk;
 
                 MailSentDlg.Attributes["Title"] = rsMailSentDlgTitle;
-                MailSentDlgLabel.Text = string.Format("<p>" + rsMailSentDlgInfo + "</p>", person.EMail);
+                MailSentDlgLabel.Text = string.Format("<p>" + rsMailSentDlgInfo + "</p>", HttpUtility.HtmlEncode(person.EMail));
                 MailSentDlgOK.Text = rsOk;
 
                 MailCreateAndSendSentDlg.Attributes["Title"] = rsMailSentDlgTitle;
@@ -1268,7 +1266,7 @@ namespace APSWeb
 
         void CreateAndSendCredentialsButton_Click(object sender, EventArgs e)
         {
-            CreateAndSendCredentialsDlgLabel.Text = string.Format("<p>" + rsCreateAndSendCredentialsDlgQuestion + "</p>", tbFamily.Text);
+            CreateAndSendCredentialsDlgLabel.Text = string.Format("<p>" + rsCreateAndSendCredentialsDlgQuestion + "</p>", HttpUtility.HtmlEncode(tbFamily.Text));
 
             hpShowCreateAndSendAuth.Value = "true";
         }
@@ -1937,7 +1935,7 @@ namespace APSWeb
             {
                 if ((int)(Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) == 0)
                 {
-                    if (string.IsNullOrWhiteSpace(tbNote.InnerHtml))
+                    if (string.IsNullOrWhiteSpace(tbNote.InnerText))
                     {
                         lblNoteError.Text = rsNoteError;
                         lblNoteError.CssClass = "error";
@@ -1994,7 +1992,7 @@ namespace APSWeb
 
             if (Availability.Hidden != (Availability)_database.ReadPromennaValue("WebAWP_EP_Note", (int)Availability.Visible) || _type != PersonalCardTypes.PersCard)
             {
-                person.Note = tbNote.InnerHtml;
+                person.Note = tbNote.InnerText;
             }
 
             // save photo
@@ -2074,7 +2072,7 @@ namespace APSWeb
 
                     if (string.IsNullOrEmpty(person.LoginPassword))
                     {
-                        person.LoginPassword = App.CreateRandomPWD(random, 5);
+                        person.LoginPassword = App.CreateRandomPWD(null, 8);
                         _createdPassword = person.LoginPassword;
                     }
                 }

@@ -193,7 +193,7 @@ namespace APSWeb
                                         </h5>
                                     </div>
                                 </div>
-                                    ", rsUser, presence.Person.ToString());
+                                    ", rsUser, Server.HtmlEncode(presence.Person.ToString()));
                     MainContent.Controls.Add(literal1);
 
                     literal1 = new Literal();
@@ -212,7 +212,7 @@ namespace APSWeb
                                         </h5>
                                     </div>
                                 </div>
-                                    ", rsFolder, folders.Find(x => x.Id == presence.Person.IdFolder).Name, presence.Person.IdFolder, rsDisplayFolder);
+                                    ", rsFolder, Server.HtmlEncode(folders.Find(x => x.Id == presence.Person.IdFolder)?.Name), presence.Person.IdFolder, rsDisplayFolder);
                     MainContent.Controls.Add(literal1);
 
                     if (presence.Area != null)
@@ -229,7 +229,7 @@ namespace APSWeb
                                     <div class=""large-10 medium-9 small-12 columns"">
                                         <h5 class=""left"">
                                             <span data-tooltip aria-haspopup=""true"" data-options=""disable_for_touch:true"" title=""{3}""><a class=""LinkInH5"" href=""PresenceByArea.aspx?AreaId={2}"">{1}</a></span>
-                                    (<span data-tooltip aria-haspopup=""true"" data-options=""disable_for_touch:true"" title=""{4}"">", rsArea, presence.Area.Name, presence.Area.Id, rsDisplayArea, rsRemoveUserFromAreaHelpText);
+                                    (<span data-tooltip aria-haspopup=""true"" data-options=""disable_for_touch:true"" title=""{4}"">", rsArea, Server.HtmlEncode(presence.Area.Name), presence.Area.Id, rsDisplayArea, rsRemoveUserFromAreaHelpText);
                         MainContent.Controls.Add(literal1);
 
                         LinkButton linkButton = new LinkButton();
@@ -258,7 +258,7 @@ namespace APSWeb
                                     <div class=""large-10 medium-9 small-12 columns"">
                                         <h5 class=""left"">
                                             <a class=""LinkInH5"" href=""PresenceByArea.aspx?AreaId={2}"">{1}</a>
-                                    (", rsArea, presence.Area.Name, presence.Area.Id, rsDisplayArea, rsRemoveUserFromAreaHelpText);
+                                    (", rsArea, Server.HtmlEncode(presence.Area.Name), presence.Area.Id, rsDisplayArea, rsRemoveUserFromAreaHelpText);
                         MainContent.Controls.Add(literal1);
 
                         linkButton = new LinkButton();
@@ -446,8 +446,8 @@ namespace APSWeb
                                         <h6><a class=""LinkInH5"" href=""PresenceByArea.aspx?AreaId={11}"">{4}</a></h6>
                                     </div>
                                 </div>
-                                        ", eventData.EventDateTime.ToString(rsDateTimeFormat), eventData.ControllerName, eventData.ModuleText,
-                                eventData.EventText, areaString, rsListDateTime, rsListSystem, rsListModule, rsListEvent, rsListArea, odd ? "row_even" : "row_odd", areaId, rsDisplayArea);
+                                        ", eventData.EventDateTime.ToString(rsDateTimeFormat), Server.HtmlEncode(eventData.ControllerName), Server.HtmlEncode(eventData.ModuleText),
+                                Server.HtmlEncode(eventData.EventText), Server.HtmlEncode(areaString), rsListDateTime, rsListSystem, rsListModule, rsListEvent, rsListArea, odd ? "row_even" : "row_odd", areaId, rsDisplayArea);
                             MainContent.Controls.Add(literal1);
                         }
                     }

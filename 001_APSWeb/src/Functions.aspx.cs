@@ -294,6 +294,7 @@ namespace APSWeb
                         }
                     catch (Exception ex)
                         {
+                        conn.Close();
                         Info.Redirect(Response, Foundation.Cfg.DefaultErrorTimeout, "Default.aspx", App.FormatForUri(ex.Message), Info.InfoTypes.Error);
                         return;
                         }

@@ -96,9 +96,16 @@ namespace APSWeb
             cmd.Parameters.AddWithValue("@LoginJmeno", tbLoginName.Text);
             cmd.Parameters.AddWithValue("@LoginHeslo", pwd);
 
-            conn.Open();
-            object result = cmd.ExecuteScalar();
-            conn.Close();
+            object result;
+            try
+                {
+                conn.Open();
+                result = cmd.ExecuteScalar();
+                }
+            finally
+                {
+                conn.Close();
+                }
 
             if (result is int)
                 {

@@ -414,6 +414,7 @@ namespace APSWeb
                 hpRDTTh_2l.Value = rsRDTTh_2l;
                 hpRDTFr_2l.Value = rsRDTFr_2l;
                 hpRDTSa_2l.Value = rsRDTSa_2l;
+                hpRDTWeek_2l.Value = rsRDTWeek_2l;
                 #endregion
 
                 // Setup some stuff around filtering

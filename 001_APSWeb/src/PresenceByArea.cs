@@ -157,8 +157,7 @@ namespace APSWeb
             idd.Open();
 
             // -1 means no area is selected; it matches the value of the "---" entry in the
-            // drop-down. If parsing fails, TryParse sets this to 0, and 0 counts as a selection in
-            // the checks below.
+            // drop-down. If parsing fails, TryParse sets this to 0, which matches no area below.
             int selectedAreaId = -1;
             string selectedAreaName = string.Empty;
 
@@ -312,7 +311,8 @@ namespace APSWeb
                     MainContent.Controls.Add(l);
 
                     //Display all users present in area
-                    if (selectedAreaId > -1)
+                    // An id that matches no area counts as no selection.
+                    if (selectedAreaId > -1 && areas.Exists(a => a.Id == selectedAreaId))
                     {
                         // The area's own PresentPersonsCount is the total in the "Displaying X of
                         // Y" heading. The listed rows come separately from GetUsersPresentInArea,
@@ -428,7 +428,7 @@ namespace APSWeb
                                     </div>
                                 </div>
 
-                                        ", Server.HtmlEncode(item.Person.ToString()), Server.HtmlEncode(Convert.ToString(item.Person.PersonalNumber)), item.Event.EventDateTime.ToString(rsDateTimeFormat), Server.HtmlEncode(folders.Find(a => a.Id == item.Person.IdFolder).Name), rsListUser, rsListPersonalNumber, rsListFrom, rsListFolder, isZebra ? "row_even" : "row_odd", item.Person.Id, rsDisplayUserEvents, item.Person.IdFolder, rsDisplayFolder);
+                                        ", Server.HtmlEncode(item.Person.ToString()), Server.HtmlEncode(Convert.ToString(item.Person.PersonalNumber)), item.Event.EventDateTime.ToString(rsDateTimeFormat), Server.HtmlEncode(folders.Find(a => a.Id == item.Person.IdFolder)?.Name), rsListUser, rsListPersonalNumber, rsListFrom, rsListFolder, isZebra ? "row_even" : "row_odd", item.Person.Id, rsDisplayUserEvents, item.Person.IdFolder, rsDisplayFolder);
                                 MainContent.Controls.Add(l);
                             }
                             // Returning here ends page building once the list is written.

@@ -163,9 +163,9 @@ namespace APSWeb
 
                 Literal l = new Literal();
 
-                // Without a selected area, the request is sent to Logout.aspx rather than showing
-                // an empty list.
-                if (selectedAreaId > -1)
+                // Without a selected area, or with one that does not exist, the request is sent to
+                // Logout.aspx rather than showing an empty list.
+                if (selectedAreaId > -1 && areas.Exists(a => a.Id == selectedAreaId))
                 {
                     //username
                     l = new Literal();
@@ -229,7 +229,7 @@ namespace APSWeb
                                     <td>{2}</td>
                                     <td>{3}</td>
                                 </tr>
-                                    ", Server.HtmlEncode(item.Person.ToString()), Server.HtmlEncode(Convert.ToString(item.Person.PersonalNumber)), item.Event.EventDateTime.ToString(rsDateTimeFormat), Server.HtmlEncode(folders.Find(a => a.Id == item.Person.IdFolder).Name));
+                                    ", Server.HtmlEncode(item.Person.ToString()), Server.HtmlEncode(Convert.ToString(item.Person.PersonalNumber)), item.Event.EventDateTime.ToString(rsDateTimeFormat), Server.HtmlEncode(folders.Find(a => a.Id == item.Person.IdFolder)?.Name));
                             MainContent.Controls.Add(l);
                         }
                         l = new Literal();

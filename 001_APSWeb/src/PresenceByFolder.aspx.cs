@@ -216,6 +216,9 @@ namespace APSWeb
                         // "level" equals the depth of the folders being attached.
                         while (folders1.Count > 0)
                         {
+                            // A pass that attaches nothing leaves folders whose parent is not in
+                            // the tree (a second root); they are left out instead of looping on.
+                            int remainingBefore = folders1.Count;
                             for (int i = 0; i < folders2.Count; i++)
                             {
                                 int changed = 0;
@@ -250,6 +253,8 @@ namespace APSWeb
                                 i += changed;
                             }
                             level++;
+                            if (folders1.Count == remainingBefore)
+                                break;
                         }
                     }
 

@@ -337,6 +337,7 @@ namespace APSWeb
                 }
                 catch (Exception Exception)
                 {
+                    Connection.Close();
                     Info.Redirect(Response, Foundation.Cfg.DefaultErrorTimeout, "Default.aspx", App.FormatForUri(Exception.Message), Info.InfoTypes.Error);
                     return;
                 }

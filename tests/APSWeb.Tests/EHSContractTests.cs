@@ -98,9 +98,11 @@ namespace APSWeb.Tests
         public void FinishedVisitMovesToTheHistoryWhichPagesByTwenty()
         {
             int visit = Visit(_name + "F", DateTime.Today, EHSStatuses.Onsite);
+            int oldest = 0;
             for (int i = 0; i < 20; i++)
             {
-                Finish(Visit(_name + "H" + i, DateTime.Today.AddDays(-30 - i), EHSStatuses.Onsite));
+                oldest = Visit(_name + "H" + i, DateTime.Today.AddDays(-30 - i), EHSStatuses.Onsite);
+                Finish(oldest);
             }
             Assert.Contains("ContractId=" + visit + "\"", _browser.Get("EHSContractList.aspx").Html);
 
@@ -108,18 +110,25 @@ namespace APSWeb.Tests
 
             Assert.DoesNotContain("ContractId=" + visit + "\"", _browser.Get("EHSContractList.aspx").Html);
             _browser.Get("EHSHistoryContractList.aspx");
-            PostAndFollow("EHSHistoryContractList.aspx", new Dictionary<string, string> { { "tbFrom", "" }, { "tbTo", "" }, { "ddlName", _folder.ToString() }, { "ddlStatus", "0" }, { "buttonApply", "x" } });
+            Dictionary<string, string> filter = new Dictionary<string, string> { { "tbFrom", "" }, { "tbTo", "" }, { "ddlName", _folder.ToString() }, { "ddlStatus", "0" } };
+            PostAndFollow("EHSHistoryContractList.aspx", new Dictionary<string, string>(filter) { { "buttonApply", "x" } });
             Assert.Contains(_name + "F", _browser.Html);
             Assert.DoesNotContain(_name + "H19<", _browser.Html);
             PostAndFollow("EHSHistoryContractList.aspx", new Dictionary<string, string> { { "hpPageNumber", "2" } }, "buttonChangePage");
             Assert.Contains(_name + "H19<", _browser.Html);
             Assert.DoesNotContain(_name + "F<", _browser.Html);
+
+            // sorted by the number of members, most first, the oldest visit with its member opens page 1
+            Browser.Sql("insert into EHSNavstevyOsoby (ID_Navsteva, ID_Osoba, PlatnostOd, PlatnostDo) values (@p0, 1, @p1, @p1)", oldest, DateTime.Today);
+            PostAndFollow("EHSHistoryContractList.aspx", filter, "usersButton");
+            PostAndFollow("EHSHistoryContractList.aspx", new Dictionary<string, string> { { "hpPageNumber", "1" } }, "buttonChangePage");
+            Assert.Contains(_name + "H19<", _browser.Html);
         }
 
         [Fact]
         public void MailingPageShowsTheQueuedMailsOfAVisitAndTheirRecipients()
         {
-            int visit = Visit(_name, DateTime.Today.AddDays(5), EHSStatuses.Accepted);
+            int visit = Visit(_name + " & 1", DateTime.Today.AddDays(5), EHSStatuses.Accepted);
             int responsible = Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, Email) values (1, 'Responsible', @p0, @p1)", _name, _name + "@example.com");
             Browser.Sql("update EHSNavstevy set ID_OdpovednaOsoba = @p0 where IDNavsteva = @p1", responsible, visit);
 
@@ -128,6 +137,8 @@ namespace APSWeb.Tests
             _browser.Get("EHSContractMailing.aspx?ContractId=" + visit);
             Assert.Equal(200, (int)_browser.Response.StatusCode);
             Assert.Contains(_name + "@example.com", _browser.Html);
+            Assert.Contains(_name + " &amp; 1", _browser.Html);
+            Assert.DoesNotContain(_name + " & 1", _browser.Html);
         }
 
         [Fact]

@@ -134,6 +134,11 @@ namespace APSWeb.Tests
             Assert.Contains("id=\"hpShowDeleteActivityDlg\" type=\"hidden\" value=\"true\"", manager.Html);
             manager.PostBack(url, new Dictionary<string, string>(form) { { "DeleteActivityDlgYes", "x" } });
             Assert.DoesNotContain("<option value=\"" + work + "\"", manager.Html);
+            // added again and removed again before saving
+            Dictionary<string, string> folderName = new Dictionary<string, string> { { "tbFolderName", name } };
+            manager.PostBack(url, folderName, "addActivityButton").PostBack(url, new Dictionary<string, string>(folderName) { { "ddlSelectActivityDlg", work.ToString() }, { "SelectActivityDlgSave", "x" } });
+            manager.PostBack(url, form, "removeActivityButton").PostBack(url, new Dictionary<string, string>(form) { { "DeleteActivityDlgYes", "x" } });
+            Assert.DoesNotContain("<option value=\"" + work + "\"", manager.Html);
             manager.PostBack(url, new Dictionary<string, string> { { "tbFolderName", name } }, "saveButton");
             Assert.Equal(0, Convert.ToInt32(Browser.Sql("select count(*) from EHSPraceUzly where ID_Uzel = @p0", folder)));
 

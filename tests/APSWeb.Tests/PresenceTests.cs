@@ -114,6 +114,9 @@ namespace APSWeb.Tests
 
             browser.Get("PresenceByAreaPrint.aspx?AreaId=" + scene.AreaX);
             Assert.Matches(@"<td>P1" + scene.S + @" Jan</td>\s*<td>N1" + scene.S + @"</td>\s*<td>" + SinceText + @"</td>\s*<td>A" + scene.S + "</td>", browser.Html);
+
+            // an area that does not exist is no selection
+            Assert.Equal(200, (int)browser.Get("PresenceByArea.aspx?AreaId=0").Response.StatusCode);
         }
 
         [Fact]
@@ -121,7 +124,7 @@ namespace APSWeb.Tests
         {
             Scene scene = new Scene();
             int address = Math.Abs(scene.S.GetHashCode() % 1000000) + 1000;
-            int controller = Browser.Insert("insert into HWRidiciModuly (HWAdresa, Nazev) values (@p0, @p1)", address, "C" + scene.S);
+            int controller = Browser.Insert("insert into HWRidiciModuly (HWAdresa, Nazev) values (@p0, @p1)", address, "C&" + scene.S);
             int module = Browser.Insert("insert into HWModuly (ID_RidiciModul, HWAdresa, Nazev) values (@p0, 3, @p1)", controller, "M" + scene.S);
             Browser.Sql("insert into HWSystemoveUdalosti (ID_Modul, CisloUdalosti, Popis) values (@p0, 7, 'Access granted')", module);
             Browser.Sql("insert into OblastiCtecky (HW_RidiciModul, HW_Ctecka, Smer, ID_Oblast) values (@p0, 3, 0, @p1)", address, scene.AreaX);
@@ -133,8 +136,8 @@ namespace APSWeb.Tests
             Assert.Contains(@"href=""PresenceByFolder.aspx?FolderId=" + scene.FolderA + @""">A" + scene.S + "</a>", browser.Html);
             Assert.Contains(@"href=""PresenceByArea.aspx?AreaId=" + scene.AreaX + @""">X" + scene.S + "</a>", browser.Html);
             string when = at.ToString("yyyy'&#47;'MM'&#47;'dd hh:mm:ss");
-            Assert.Matches("<h6>" + when + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>C" + scene.S + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>M" + scene.S + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>Access granted</h6>", browser.Html);
-            Assert.Matches("<h6>" + when + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>C" + scene.S + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>\(4\)</h6>\s*</div>\s*<div[^>]*>\s*<h6>\(9\)</h6>", browser.Html);
+            Assert.Matches("<h6>" + when + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>C&amp;" + scene.S + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>M" + scene.S + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>Access granted</h6>", browser.Html);
+            Assert.Matches("<h6>" + when + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>C&amp;" + scene.S + @"</h6>\s*</div>\s*<div[^>]*>\s*<h6>\(4\)</h6>\s*</div>\s*<div[^>]*>\s*<h6>\(9\)</h6>", browser.Html);
             Assert.Equal(2, Regex.Matches(browser.Html, "show-for-large-up row_(odd|even)").Count);
         }
 
@@ -199,6 +202,25 @@ namespace APSWeb.Tests
             Assert.Equal(302, (int)browser.Response.StatusCode);
             Assert.EndsWith(".aspx", browser.Location);
             Assert.NotEqual("/Default.aspx", browser.Location);
+        }
+
+        [Fact]
+        public void ASecondRootFolderIsLeftOutOfTheFolderTrees()
+        {
+            string name = TestPerson.UniqueName("Root");
+            int trainer = TestPerson.Create(name);
+            Browser.Sql("insert into EHSSkolitele (ID_Osoba, ID_Skoleni) values (@p0, @p1)", trainer, Browser.Insert("insert into EHSSkoleni (Nazev, Jednotka, Platnost) values (@p0, 2, 6)", name));
+            Browser browser = new Browser().LogIn(name, TestPerson.Password);
+            int root = Browser.Insert("insert into Uzly (Nazev) values (@p0)", name);
+            try
+            {
+                Assert.Equal(200, (int)browser.Get("PresenceByFolder.aspx").Response.StatusCode);
+                Assert.Equal(200, (int)browser.Get("EHSTrainingList.aspx").Response.StatusCode);
+            }
+            finally
+            {
+                Browser.Sql("delete from Uzly where IDUzel = @p0", root);
+            }
         }
     }
 }

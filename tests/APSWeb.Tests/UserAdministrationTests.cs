@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Web;
 using Xunit;
 
 namespace APSWeb.Tests
@@ -110,6 +111,26 @@ namespace APSWeb.Tests
         }
 
         [Fact]
+        public void NamesAndNotesAreShownAndSavedAsWritten()
+        {
+            string family = TestPerson.UniqueName("Enc") + " & Sons";
+            const string note = "Gate < 2 & 3";
+            int id = Browser.Insert("insert into Osoby (ID_Uzel, Prijmeni, Jmeno, Poznamka) values (1, @p0, 'Jan', @p1)", family, note);
+            string url = "EditUser.aspx?UserId=" + id;
+
+            Browser browser = Admin().Get(url);
+            Assert.Contains(HttpUtility.HtmlEncode(family + " Jan"), browser.Html);
+            Assert.Contains(">" + HttpUtility.HtmlEncode(note) + "</textarea>", browser.Html);
+            Assert.DoesNotContain(family, browser.Html);
+            browser.PostBack(url, new Dictionary<string, string> { { "tbFamily", family }, { "tbName", "Jan" }, { "tbNote", note } }, "saveButton");
+            Assert.Equal(note, Browser.Sql("select Poznamka from Osoby where IDOsoba = @p0", id));
+
+            browser.Get("UsersByFolder.aspx?FolderId=1");
+            Assert.Contains(HttpUtility.HtmlEncode(family), browser.Html);
+            Assert.DoesNotContain(family, browser.Html);
+        }
+
+        [Fact]
         public void EmptyMandatoryFamilyNameIsRefused()
         {
             string name = TestPerson.UniqueName("Empty");
@@ -147,7 +168,9 @@ namespace APSWeb.Tests
             string login = (string)Browser.Sql("select LoginJmeno from Osoby where Prijmeni = @p0", family);
             string mail = File.ReadAllText(MailTo(family + "@example.com"));
             Assert.Contains("Username: " + login, mail);
-            Assert.True(new Browser().LogIn(login, Regex.Match(mail, "Password: (\\w+)").Groups[1].Value).SignedIn);
+            string password = Regex.Match(mail, "Password: (\\w+)").Groups[1].Value;
+            Assert.Equal(8, password.Length);
+            Assert.True(new Browser().LogIn(login, password).SignedIn);
         }
 
         /// <summary>The file of the mail to the address in the Maildir of the running mail server (.run/mail).</summary>
@@ -173,6 +196,32 @@ namespace APSWeb.Tests
             Assert.Contains("Dear Mr./Mrs. " + family + " Ida", browser.Html);
             Assert.NotNull(Browser.Sql("select GDPRSouhlas from Osoby where Prijmeni = @p0", family) as DateTime?);
             Assert.Contains("does not seem to be valid", browser.Get("GDPRConsent.aspx?UserGuid=" + Guid.NewGuid()).Html);
+        }
+    }
+
+    [Collection("Settings")]
+    public class FolderSettingTests
+    {
+        [Fact]
+        public void HiddenCompanyNameIsKeptWhenTheFolderIsSaved()
+        {
+            string name = TestPerson.UniqueName("Hidden");
+            int id = Browser.Insert("insert into Uzly (ID_Rodic, Nazev, FirmaNazev) values (1, @p0, @p1)", name, name);
+            string url = "EditFolderCompanyData.aspx?FolderId=" + id;
+            Browser browser = new Browser().LogIn("admin", "admin");
+            Browser.Sql("insert into Promenne (Nazev, Hodnota) values ('WebAWP_EF_Name', 2)");
+            try
+            {
+                // the browser posts the hidden row's text box back as the page filled it
+                string shown = Regex.Match(browser.Get(url).Html, "<input type=\"text\" value=\"([^\"]*)\" name=\"tbName\"").Groups[1].Value;
+                browser.PostBack(url, new Dictionary<string, string> { { "tbFolderName", name }, { "tbName", shown } }, "saveButton");
+            }
+            finally
+            {
+                Browser.Sql("delete from Promenne where Nazev = 'WebAWP_EF_Name'");
+            }
+
+            Assert.Equal(name, Browser.Sql("select FirmaNazev from Uzly where IDUzel = @p0", id));
         }
     }
 }

@@ -1,6 +1,7 @@
 using APS.Translation.Core;
 using System;
 using System.Collections.Generic;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -292,7 +293,7 @@ namespace Foundation
                                 <ul class=""left"">
                                     <li class=""divider""></li>
                                     <li>
-                                        <a style=""background:#4682B4; cursor: default;"">{LoggedUserData}</a>
+                                        <a style=""background:#4682B4; cursor: default;"">{HttpUtility.HtmlEncode(LoggedUserData)}</a>
                                     </li>
                                 </ul>
                                 <ul class=""right"">

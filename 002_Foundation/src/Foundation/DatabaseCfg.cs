@@ -40,6 +40,10 @@ namespace Foundation
                 {
                     throw;
                 }
+                finally
+                {
+                    conn.Close();
+                }
             }
         }
 
@@ -80,6 +84,10 @@ namespace Foundation
                 catch
                 {
                     throw;
+                }
+                finally
+                {
+                    conn.Close();
                 }
             }
         }

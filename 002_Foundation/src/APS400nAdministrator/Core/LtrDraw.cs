@@ -18,12 +18,12 @@ namespace APS400nAdministrator.Core
         public DateTime DrawTime { get; set; }
 
         /// <summary>
-        /// Osoba, která losování zadala; seznam losování ji ukazuje ve sloupci Operátor
+        /// Osoba, která losování zadala; seznam losování ji ukazuje ve sloupci Operátor a vykonavatel bez dalších rolí vidí a upravuje jen losování se svým id zde
         /// </summary>
         public int Id_Manager { get; set; }
 
         /// <summary>
-        /// Operátor losování; vykonavatel bez dalších rolí vidí jen losování se svým id zde
+        /// Operátor losování
         /// </summary>
         public int Id_Operator { get; set; }
     }

@@ -185,7 +185,7 @@ namespace APS400nAdministrator.Database
         }
 
         /// <summary>
-        /// Id návštěv jedné stránky historie podle filtru, od nejpozději končících
+        /// Id návštěv jedné stránky historie podle filtru, případně podle počtu členů, jinak od nejpozději končících
         /// </summary>
         /// <param name="from">začátek nejdříve</param>
         /// <param name="to">konec nejpozději</param>
@@ -193,10 +193,12 @@ namespace APS400nAdministrator.Database
         /// <param name="status">aktuální stav</param>
         /// <param name="page">stránka od 1</param>
         /// <param name="pageSize">návštěv na stránku</param>
-        public List<int> EHSContractHistoryGetIdList(DateTime? from, DateTime? to, int? idFolder, EHSStatuses? status, int page, int pageSize)
+        /// <param name="membersDescending">podle počtu členů sestupně (true) nebo vzestupně (false); null: bez řazení podle členů</param>
+        public List<int> EHSContractHistoryGetIdList(DateTime? from, DateTime? to, int? idFolder, EHSStatuses? status, int page, int pageSize, bool? membersDescending)
         {
+            string members = membersDescending.HasValue ? " (select count(*) from EHSNavstevyOsoby o where o.ID_Navsteva = n.IDNavsteva)" + (membersDescending.Value ? " desc," : ",") : string.Empty;
             return ReadHistory("select IDNavsteva from EHSNavstevy n",
-                " order by PlatnostDo desc, IDNavsteva desc offset @Preskocit rows fetch next @Pocet rows only",
+                " order by" + members + " PlatnostDo desc, IDNavsteva desc offset @Preskocit rows fetch next @Pocet rows only",
                 from, to, idFolder, status, (page - 1) * pageSize, pageSize);
         }
 
